@@ -1,0 +1,23 @@
+using System;
+using System.Windows.Forms;
+
+namespace HighSpeedDataAnalyzer
+{
+    
+    static class Program
+    {
+        /// <summary>
+        /// The main entry point for the application.
+        /// </summary>
+        [STAThread]
+        static void Main()
+        {
+            // The DPI mode and text rendering defaults must be set before the first form is
+            // created.
+            Application.SetHighDpiMode(HighDpiMode.SystemAware);
+            Application.EnableVisualStyles();
+            Application.SetCompatibleTextRenderingDefault(false);
+            Application.Run(new EchoForm());
+        }
+    }
+}
