@@ -178,7 +178,7 @@ Zoom Evenly          : CTRL+SHIFT+Right-click-drag
             // edited, so its contents are applied anyway.
             ShowInputDialog(ref txt);
 
-            string[] strArr = txt.Split(",");
+            string[] strArr = txt.Split(',');
             // Anything other than exactly four fields leaves the axes unchanged.
             if(strArr.Length != 4) { return; }
             double xMin1 = Convert.ToDouble(strArr[0]);

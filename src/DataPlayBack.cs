@@ -253,7 +253,7 @@ namespace HighSpeedDataAnalyzer
                         // loop idx and numOfRows always hold the same value.
                         for (idx = 0; idx < NUMBER_OF_FILE_HEADER_ROWS; idx++)
                         {
-                            rowData = sr.ReadLine().Split(",");
+                            rowData = sr.ReadLine().Split(',');
                             string content = rowData[1];
                             if (idx == 0)
                             {
@@ -278,7 +278,7 @@ namespace HighSpeedDataAnalyzer
                                 // The record stamp is expected to look like "date_time". A value
                                 // without an underscore throws and ends the load in the catch
                                 // block.
-                                String[] dateTime = content.Split("_");
+                                String[] dateTime = content.Split('_');
                                 row[FILE_INFO_TABLE_COL2] = dateTime[0] + " | " + dateTime[1];
                             }
                             else if (idx == 3)
@@ -316,7 +316,7 @@ namespace HighSpeedDataAnalyzer
                         List<String[]> fileLines = new List<string[]>();
                         while (!sr.EndOfStream)
                         {
-                            rowData = sr.ReadLine().Split(",");
+                            rowData = sr.ReadLine().Split(',');
 
                             numOfRows++;
                             fileLines.Add(rowData);

@@ -92,7 +92,7 @@ namespace HighSpeedDataAnalyzer
 
             // Widens the group by five checkbox widths plus margins, enough to hold a row of five.
             checkBoxGroup.Width += 5 * (checkBoxArray[0].Width + margin);
-            plotCollection.SetDefaultXaxisLiimits(start: 1, end: 50);
+            plotCollection.SetDefaultXaxisLiimits(xMin: 1, xMax: 50);
             parent.Controls.Add(checkBoxGroup);
 
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Linq;
 using System.Windows.Forms;
 
 namespace HighSpeedDataAnalyzer
@@ -71,15 +72,15 @@ namespace HighSpeedDataAnalyzer
 
         public void FitContentToSize()
         {
-            int width = Columns.GetColumnsWidth(DataGridViewElementStates.None);
-            int height = Rows.GetRowsHeight(DataGridViewElementStates.None) + ColumnHeadersHeight;
+            int width = Columns.Cast<DataGridViewColumn>().Sum(column => column.Width);
+            int height = Rows.GetRowsHeight(DataGridViewElementStates.Visible) + ColumnHeadersHeight;
 
             Size = new System.Drawing.Size(width, height);
         }
 
         public int GetContentHeight()
         {
-            return Rows.GetRowsHeight(DataGridViewElementStates.None) + ColumnHeadersHeight;
+            return Rows.GetRowsHeight(DataGridViewElementStates.Visible) + ColumnHeadersHeight;
         }
 
         public void InvokeRedraw()

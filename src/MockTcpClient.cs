@@ -309,7 +309,7 @@ namespace HighSpeedDataAnalyzer
             while ((line = sr.ReadLine()) != null && i < 5000)
             {
                 // Only five analog columns are read, so analogIn rows 5 to 7 stay zero.
-                string[] data = line.Split(",");
+                string[] data = line.Split(',');
                 analogIn[0, i] = Double.Parse(data[0]);
                 analogIn[1, i] = Double.Parse(data[1]);
                 analogIn[2, i] = Double.Parse(data[2]);

@@ -12,9 +12,7 @@ namespace HighSpeedDataAnalyzer
         [STAThread]
         static void Main()
         {
-            // The DPI mode and text rendering defaults must be set before the first form is
-            // created.
-            Application.SetHighDpiMode(HighDpiMode.SystemAware);
+            // The text rendering defaults must be set before the first form is created.
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
             Application.Run(new EchoForm());

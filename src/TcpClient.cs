@@ -191,17 +191,19 @@ namespace HighSpeedDataAnalyzer
                 IPEndPoint remoteEP = new IPEndPoint(hsdaIPAddress, PORT_NUM);
 
                 clientSocket = new Socket(hsdaIPAddress.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
+                // The events are static and shared by every connection, so they are reset before
+                // each connect; otherwise the waits on a reconnect would return at once.
+                connectDone.Reset();
+                sendDone.Reset();
                 clientSocket.BeginConnect(remoteEP, new AsyncCallback(ConnectCallback), clientSocket);
-                // These events are static and never reset, so after the first Set the waits on a
-                // later reconnect return at once.
                 connectDone.WaitOne();
 
                 Send(clientSocket, "ECHO Client App");
                 sendDone.WaitOne();
 
-                // The connection is reported as up even when ConnectCallback failed; in that case
-                // isConnected stays false and the read loop exits at once.
-                updateConnectionStatus(true);
+                // When ConnectCallback failed, isConnected stays false, the connection is reported
+                // as down and the read loop exits at once.
+                updateConnectionStatus(isConnected);
 
                 clientReadThread = new Thread(new ThreadStart(readDataFromServer));
                 clientReadThread.Start();

@@ -70,7 +70,7 @@ class TimeDomainDGV : InfoDataGridView
         public void ResizeBasedOnWidth(int allowedWith)
         {
             Width = allowedWith;
-            Height = Rows.GetRowsHeight(DataGridViewElementStates.None) + ColumnHeadersHeight;
+            Height = Rows.GetRowsHeight(DataGridViewElementStates.Visible) + ColumnHeadersHeight;
         }
         public void UpdateFirstRowContent(double currentPosition, TimeDomainData timeDomainData)
         {

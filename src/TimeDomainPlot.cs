@@ -163,7 +163,7 @@ namespace HighSpeedDataAnalyzer
             DataLinePlot.ShowInputDialog(ref message);
 
             // Anything other than exactly four comma-separated values leaves the axes as they are.
-            string[] texts = message.Split(",");
+            string[] texts = message.Split(',');
 
             if (4 != texts.Length)
             {

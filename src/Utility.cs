@@ -48,16 +48,17 @@ namespace HighSpeedDataAnalyzer
         }
 
         /// <summary>
-        /// The table must already have a first column that accepts a string.
+        /// The table must already have a first column that accepts a string and a second that
+        /// accepts a double.
         /// </summary>
         public static void addTableRow(DataTable table, string param, double value)
         {
             int rowCount = table.Rows.Count;
             DataRow Row = table.NewRow();
             table.Rows.Add(Row);
-            // Only the first column is filled with the parameter name; the value argument is not
-            // written and the other columns stay empty.
+            // The first column holds the parameter name and the second its value.
             table.Rows[rowCount][0] = param;
+            table.Rows[rowCount][1] = value;
         }
 
         /// <summary>

@@ -245,6 +245,7 @@ namespace HighSpeedDataAnalyzer
                 Size = new Size(logo_x_length * MARGIN + 2, logo_y_length * MARGIN + 3),
                 SizeMode = PictureBoxSizeMode.StretchImage,
             };
+            echoBanner.Click += EchoBanner_ClickEventHandler;
             this.minWindth += echoBanner.Width + MARGIN;
 
             //Divider below logo
@@ -1341,7 +1342,7 @@ namespace HighSpeedDataAnalyzer
             else if (currentPage == CurrentUIPage.Measure)
             {
                 // Resizing calGridView
-                int calGridDVGWidth = this.calGridView.Columns.GetColumnsWidth(DataGridViewElementStates.None) + MARGIN * 2;
+                int calGridDVGWidth = this.calGridView.Columns.Cast<DataGridViewColumn>().Sum(column => column.Width) + MARGIN * 2;
                 int calBridWidthPlotWidthFinal = calGridView.Visible ? calGridDVGWidth : 0;
                 this.calGridView.Location = new Point(clientWidth - calBridWidthPlotWidthFinal, measureControlBox.Top + MARGIN);
                 this.calGridView.Width = calBridWidthPlotWidthFinal;
@@ -1378,8 +1379,8 @@ namespace HighSpeedDataAnalyzer
         /// </summary>
         private void ResizeSettingGridView()
         {
-            int gridWidth = this.recordSettingGridView.Columns.GetColumnsWidth(DataGridViewElementStates.None);
-            int gridHeight = this.recordSettingGridView.Rows.GetRowsHeight(DataGridViewElementStates.None) + this.recordSettingGridView.ColumnHeadersHeight;
+            int gridWidth = this.recordSettingGridView.Columns.Cast<DataGridViewColumn>().Sum(column => column.Width);
+            int gridHeight = this.recordSettingGridView.Rows.GetRowsHeight(DataGridViewElementStates.Visible) + this.recordSettingGridView.ColumnHeadersHeight;
             this.recordSettingGridView.Location = new Point(this.labelSavePath.Left, this.labelSavePath.Bottom + MARGIN/6);
             this.recordSettingGridView.Size = new Size(gridWidth, gridHeight);
             this.recordSettingGridView.ColumnHeadersHeightSizeMode = DataGridViewColumnHeadersHeightSizeMode.AutoSize;
@@ -1390,8 +1391,8 @@ namespace HighSpeedDataAnalyzer
         /// </summary>
         private void ResizeEngineConfigGroup()
         {
-            int gridWidth = this.engineConfigGridView.Columns.GetColumnsWidth(DataGridViewElementStates.None);
-            int gridHeight = this.engineConfigGridView.Rows.GetRowsHeight(DataGridViewElementStates.None) + this.engineConfigGridView.ColumnHeadersHeight;  // add a column header height
+            int gridWidth = this.engineConfigGridView.Columns.Cast<DataGridViewColumn>().Sum(column => column.Width);
+            int gridHeight = this.engineConfigGridView.Rows.GetRowsHeight(DataGridViewElementStates.Visible) + this.engineConfigGridView.ColumnHeadersHeight;  // add a column header height
             this.engineConfigGridView.Location = new Point(MARGIN, 2 * MARGIN);
             this.engineConfigGridView.Size = new Size(gridWidth, gridHeight);
             this.engineConfigGridView.AllowUserToResizeRows = false;
@@ -1414,8 +1415,8 @@ namespace HighSpeedDataAnalyzer
         /// </summary>
         private void ResizeChannelConfigGroup()
         {
-            int gridWidth = this.channelConfigGridView.Columns.GetColumnsWidth(DataGridViewElementStates.None);
-            int gridHeight = this.channelConfigGridView.Rows.GetRowsHeight(DataGridViewElementStates.None) + this.channelConfigGridView.ColumnHeadersHeight;  // add a column header height
+            int gridWidth = this.channelConfigGridView.Columns.Cast<DataGridViewColumn>().Sum(column => column.Width);
+            int gridHeight = this.channelConfigGridView.Rows.GetRowsHeight(DataGridViewElementStates.Visible) + this.channelConfigGridView.ColumnHeadersHeight;  // add a column header height
             this.channelConfigGridView.Location = new Point(MARGIN, 2 * MARGIN);
             this.channelConfigGridView.Size = new Size(gridWidth, gridHeight);
             this.channelConfigGridView.AllowUserToResizeRows = false;
@@ -2075,11 +2076,11 @@ namespace HighSpeedDataAnalyzer
             {
                 double userInput = Convert.ToDouble(dataSet.Tables[SETTINGS_TABLE_ID].Rows[0][e.ColumnIndex]);
                 // The time range is limited to 0.01..5 s. When the value is out of range, the
-                // table is reset to 0.1 while 0.2 is what gets sent to the scope and the plot.
+                // table is reset to the default 0.2, which is also sent to the scope and the plot.
                 if ((userInput < 0.01) || (userInput > 5))
                 {
                     // default
-                    dataSet.Tables[SETTINGS_TABLE_ID].Rows[0][e.ColumnIndex] = 0.1;
+                    dataSet.Tables[SETTINGS_TABLE_ID].Rows[0][e.ColumnIndex] = 0.2;
                     MessageBox.Show($"\"{userInput}\" is outside of allowed range [0.01 to {5}]", "Out of Range Error");
                     userInput = 0.2;
                 }
@@ -2815,7 +2816,7 @@ namespace HighSpeedDataAnalyzer
                             // Each line has the form "kind,name,values...". Channel rows need 6
                             // fields. A bad number or a short line throws, and the catch block
                             // reports the whole load as failed.
-                            string[] comps = sr.ReadLine().Split(",");
+                            string[] comps = sr.ReadLine().Split(',');
                             if (comps[0] == "Engine Name")
                             {
                                 UpdateStatusListBox("Loading Configuration File for:     " + comps[1]);
@@ -2922,7 +2923,7 @@ namespace HighSpeedDataAnalyzer
                     double value = (double)row.Cells[ENGINE_CONFIG_COL2_HEADER].Value;
 
                     // check that "num of cyl" is within permissible range (1-8)
-                    if (index == 6)
+                    if (index == 0)
                     {
                         if (!Utility.checkLowerUpperLimits(value, 1, 8))
                         {
