@@ -1273,6 +1273,13 @@ namespace HighSpeedDataAnalyzer
             ResizeEngineConfigGroup();
             ResizeChannelConfigGroup();
 
+            // Mono runs Invoke on the calling thread while a control has no window handle, so the
+            // hidden controls that the reader and UI-update threads invoke get theirs here, on the
+            // UI thread; the time-domain plots get theirs by being shown until the page shown below
+            // hides them again.
+            IntPtr calGridHandle = calGridView.Handle, triggerSettingsHandle = timeDomainPlotOptionGroup.Handle;
+            this.timeDomainPlot.Visible = true;
+
             crankDomainPlotOptionGroup.Visible = true;
             resultsGridView.Visible = true;
             resultsGridView.ResizeDGV(this.ClientRectangle.Width, MARGIN);
@@ -1391,6 +1398,10 @@ namespace HighSpeedDataAnalyzer
         /// </summary>
         private void ResizeEngineConfigGroup()
         {
+            // Mono sizes the bound columns without their headers when the grid's handle is
+            // created, and widens them only at the next layout; sizing them now keeps the value
+            // column inside the grid.
+            this.engineConfigGridView.AutoResizeColumns();
             int gridWidth = this.engineConfigGridView.Columns.Cast<DataGridViewColumn>().Sum(column => column.Width);
             int gridHeight = this.engineConfigGridView.Rows.GetRowsHeight(DataGridViewElementStates.Visible) + this.engineConfigGridView.ColumnHeadersHeight;  // add a column header height
             this.engineConfigGridView.Location = new Point(MARGIN, 2 * MARGIN);

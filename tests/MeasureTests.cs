@@ -1,0 +1,102 @@
+using System;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using HighSpeedDataAnalyzer;
+using Xunit;
+
+namespace ECHO.Tests
+{
+    /// <summary>
+    /// The Measure page against the device stand-in, driven through the form's own handlers.
+    /// </summary>
+    public class MeasureTests : IDisposable
+    {
+        private readonly DeviceStandIn device = new DeviceStandIn();
+        private readonly EchoForm form = Ui.ShowMainForm();
+
+        public void Dispose()
+        {
+            Ui.Close(form);
+            device.Dispose();
+        }
+
+        private DataGridView Grid(string name) => Ui.Get<DataGridView>(form, name);
+
+        private void Run()
+        {
+            Ui.Click(form, "ButtonRun_ClickEventHandler");
+            Assert.True(Ui.WaitFor(() => Grid("calGridView").Rows.Count == 10), "no calibration arrived");
+        }
+
+        [Fact]
+        public void RunFillsTheTablesAndShowsLiveResults()
+        {
+            Run();
+            Assert.Equal("Number of Cylinders", Ui.Run(() => Grid("engineConfigGridView").Rows[0].Cells[0].Value));
+            Assert.Equal(4.0, Ui.Run(() => Grid("engineConfigGridView").Rows[0].Cells[1].Value));
+            Assert.Equal("Manifold Pressure", Ui.Run(() => Grid("channelConfigGridView").Rows[4].Cells[1].Value));
+            Assert.Equal("Shared", Ui.Run(() => Grid("channelConfigGridView").Rows[4].Cells[2].Value));
+
+            DataGridView results = Grid("resultsGridView");
+            Assert.True(Ui.WaitFor(() => results.Rows.Cast<DataGridViewRow>().All(row => row.Cells[6].Value is double maxPressure && maxPressure > 20)));
+            Assert.Equal(4, Ui.Run(() => results.Rows.Count));
+        }
+
+        [Fact]
+        public void RunWithNoDeviceReportsTheErrorAndRunAgainConnects()
+        {
+            device.Stop();
+            Ui.Click(form, "ButtonRun_ClickEventHandler");
+            Assert.True(Ui.StatusContains(form, "Restart software and ECHO"));
+            Assert.True(Ui.WaitFor(() => Ui.Get<Button>(form, "buttonRun").Enabled));
+
+            device.Start();
+            Run();
+        }
+
+        [Fact]
+        public void CalibrationEditsAreClampedAndForceTimeDomainShowsTheScope()
+        {
+            Run();
+            Ui.Click(form, "ButtonShowCal_ClickEventHandler");
+            DataGridView calibrations = Grid("calGridView");
+            Assert.True(Ui.Run(() => calibrations.Visible));
+
+            Ui.Run(() => calibrations.Rows[0].Cells[1].Value = 7.0);
+            Assert.Equal(2.0, Ui.Run(() => calibrations.Rows[0].Cells[1].Value));
+            Assert.True(device.Received("||,0,2,Cyl Pressure Filter Type,"));
+
+            Ui.Run(() => calibrations.Rows[7].Cells[1].Value = 1.0);
+            Assert.True(device.Received("||,7,1,Force Time Domain,"));
+            DataGridView statistics = Ui.Get<DataGridView>(form, "timeDomainDataGridView");
+            Assert.True(Ui.WaitFor(() => statistics.Visible && !Grid("resultsGridView").Visible));
+            // CH1 carries cylinder pressure over gain 20: its maximum lies above its minimum.
+            Assert.True(Ui.WaitFor(() => (double)statistics.Rows[1].Cells[1].Value > (double)statistics.Rows[2].Cells[1].Value + 1));
+        }
+
+        [Fact]
+        public void RecordWritesTheRequestedCyclesAndRefusesZero()
+        {
+            Run();
+            string folder = Path.Combine(Path.GetTempPath(), "echo-record-" + Guid.NewGuid());
+            Directory.CreateDirectory(folder);
+            Ui.Set(form, "savePath", folder);
+            DataGridView settings = Grid("recordSettingGridView");
+
+            Func<string> refusal = Ui.AnswerDialog("OK");
+            Ui.Run(() => settings.Rows[0].Cells[1].Value = 0u);
+            Assert.Contains("outside of allowed range", refusal());
+            Assert.Equal(200u, Ui.Run(() => settings.Rows[0].Cells[1].Value));
+
+            Ui.Run(() => settings.Rows[0].Cells[1].Value = 3u);
+            Ui.Click(form, "ButtonRecord_ClickEventHandler");
+            Assert.True(Ui.StatusContains(form, "Saved data to"));
+            string[] lines = File.ReadAllLines(Directory.GetFiles(folder).Single());
+            Assert.Equal("Total Num of Cycles,3", lines[3]);
+            Assert.Equal(new[] { "1", "2", "3" }, lines[9].Split(',').Skip(1).Where(cell => cell != "").Distinct());
+            Directory.Delete(folder, true);
+        }
+    }
+}
