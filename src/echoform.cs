@@ -2996,8 +2996,9 @@ namespace HighSpeedDataAnalyzer
                     int foAssignValue = foAssignCode[foAssignCodeIndex];
 
 
-                    // check that the sensor type is not cyl-p and its supposed to be shared.
-                    if ((sensorTypeIndex == 0) && (foAssignValue >= 8))
+                    // check that a cyl-p sensor is assigned a firing order: the list indices from 8
+                    // on are Shared and N/A.
+                    if ((sensorTypeIndex == 0) && (foAssignCodeIndex >= 8))
                     {
                         UpdateStatusListBox("'Cylinder Pressure' sensor must match a firing order.");
                         return;

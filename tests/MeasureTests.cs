@@ -49,7 +49,7 @@ namespace ECHO.Tests
         {
             device.Stop();
             Ui.Click(form, "ButtonRun_ClickEventHandler");
-            Assert.True(Ui.StatusContains(form, "Restart software and ECHO"));
+            Ui.AssertStatus(form, "Restart software and ECHO");
             Assert.True(Ui.WaitFor(() => Ui.Get<Button>(form, "buttonRun").Enabled));
 
             device.Start();
@@ -92,7 +92,7 @@ namespace ECHO.Tests
 
             Ui.Run(() => settings.Rows[0].Cells[1].Value = 3u);
             Ui.Click(form, "ButtonRecord_ClickEventHandler");
-            Assert.True(Ui.StatusContains(form, "Saved data to"));
+            Ui.AssertStatus(form, "Saved data to");
             string[] lines = File.ReadAllLines(Directory.GetFiles(folder).Single());
             Assert.Equal("Total Num of Cycles,3", lines[3]);
             Assert.Equal(new[] { "1", "2", "3" }, lines[9].Split(',').Skip(1).Where(cell => cell != "").Distinct());

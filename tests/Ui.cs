@@ -78,16 +78,23 @@ namespace ECHO.Tests
 
         public static string LastStatus(EchoForm form) => Run(() => Get<ListBox>(form, "statusListBox").Items.Cast<string>().Last());
 
-        public static bool StatusContains(EchoForm form, string text) =>
-            WaitFor(() => Get<ListBox>(form, "statusListBox").Items.Cast<string>().Any(item => item.Contains(text)));
+        /// <summary>
+        /// Waits for a line of the form's status list that holds text, and fails with the list.
+        /// </summary>
+        public static void AssertStatus(EchoForm form, string text)
+        {
+            Func<string[]> items = () => Get<ListBox>(form, "statusListBox").Items.Cast<string>().ToArray();
+            Xunit.Assert.True(WaitFor(() => items().Any(item => item.Contains(text))), string.Join("\n", Run(items)));
+        }
 
         /// <summary>
-        /// Waits on a worker thread for the next modal dialog (a message box or a file dialog),
+        /// Waits on a worker thread for the next modal dialog (a message box or a file dialog), or
+        /// the next one with the caption given,
         /// records its caption and message, then presses the button named answer; for a file
         /// dialog, fileName is typed into its file name box first. The function returned gives
         /// that text once the dialog has been answered.
         /// </summary>
-        public static Func<string> AnswerDialog(string answer, string fileName = null)
+        public static Func<string> AnswerDialog(string answer, string fileName = null, string caption = null)
         {
             string dialogText = null;
             var thread = new Thread(() =>
@@ -96,7 +103,7 @@ namespace ECHO.Tests
                 while (dialogText == null && DateTime.Now < deadline)
                 {
                     Thread.Sleep(200);
-                    Form dialog = Run(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal && f.Visible));
+                    Form dialog = Run(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal && f.Visible && (caption == null || f.Text == caption)));
                     if (dialog == null)
                     {
                         continue;
