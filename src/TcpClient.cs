@@ -671,8 +671,13 @@ namespace HighSpeedDataAnalyzer
                     if (isWaitingForNewAverageCycle && firingOrder == 0 || isWaitingForNewAverageCycle == false)
                     {
                         isWaitingForNewAverageCycle = false;
+                        // The sums are added into the seed, and cyData may also be recorded, so
+                        // the seed is a copy of it (its average over one cycle).
                         if (numCyclesAveraged == 0)
+                        {
                             sumOfCycleData.addCylinder(cyData);
+                            sumOfCycleData.addCylinder(sumOfCycleData.averageSumData(firingOrder, 1));
+                        }
                         else
                             sumOfCycleData.sumCylinderData(cyData);
 

@@ -3119,6 +3119,8 @@ namespace HighSpeedDataAnalyzer
             this.engineConfigGridView.Invoke((Action)(() =>
             {
                 this.engineConfigGridView.DataSource = tableEngineConfig;
+                // Mono measures the new columns without their contents while the grid is hidden.
+                this.engineConfigGridView.AutoResizeColumns();
                 this.engineConfigGridView.Columns[0].ReadOnly = true;
                 foreach (DataGridViewColumn col in engineConfigGridView.Columns)
                 {

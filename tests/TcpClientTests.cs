@@ -14,6 +14,7 @@ namespace ECHO.Tests
             {
                 device.Send(ScriptedDevice.StaticMessage());
                 device.Client.updateNumAveCycleRequired(3);
+                device.Client.startRecording(3, false);
                 for (int cycle = 0; cycle < 3; cycle++)
                 {
                     for (uint fo = 0; fo < 4; fo++)
@@ -29,6 +30,8 @@ namespace ECHO.Tests
                     Assert.Equal(20 + fo, cylinders[fo].analysisResult.maxPressure, 3);
                     Assert.Equal(20 + fo, cylinders[fo].pressureArray[100], 3);
                 }
+                // Averaging leaves the cycles recorded meanwhile as they arrived.
+                Assert.Equal(new double[] { 10, 20, 30 }, device.Client.getRecordedCycles().Take(3).Select(cycle => cycle.getCylinders()[0].analysisResult.maxPressure));
             }
         }
 
