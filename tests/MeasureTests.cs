@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using HighSpeedDataAnalyzer;
 using Xunit;
@@ -74,6 +75,36 @@ namespace ECHO.Tests
             Assert.True(Ui.WaitFor(() => statistics.Visible && !Grid("resultsGridView").Visible));
             // CH1 carries cylinder pressure over gain 20: its maximum lies above its minimum.
             Assert.True(Ui.WaitFor(() => (double)statistics.Rows[1].Cells[1].Value > (double)statistics.Rows[2].Cells[1].Value + 1));
+        }
+
+        [Fact]
+        public void CrankPlotsKeepTheirXAxesInStep()
+        {
+            Run();
+            DataLinePlot pressure = Ui.Get<DataLinePlot>(form, "presPlot");
+            DataLinePlot heatRelease = Ui.Get<DataLinePlot>(form, "hrrPlot");
+            Assert.True(Ui.WaitFor(() => !Ui.Get<bool>(form, "isFirstPlot")));
+
+            Func<string> dialog = Ui.AnswerDialog("OK", "-100,100,0,60");
+            Ui.Run(() => typeof(DataLinePlot).GetMethod("CustomPlot_MouseDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(pressure, new object[] { pressure, new MouseEventArgs(MouseButtons.Left, 2, 100, 100, 0) }));
+            Assert.Contains("Axis Adjustment", dialog());
+            Assert.Equal(new double[] { -100, 100, 0, 60 }, Ui.Run(() => pressure.plt.Axis()));
+            Assert.Equal(new double[] { -100, 100 }, Ui.Run(() => heatRelease.plt.Axis().Take(2)));
+
+            Ui.Run(() => typeof(Control).GetMethod("OnMouseWheel", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(heatRelease, new object[] { new MouseEventArgs(MouseButtons.None, 0, heatRelease.Width / 2, 10, 120) }));
+            double[] zoomed = Ui.Run(() => heatRelease.plt.Axis());
+            Assert.True(zoomed[1] - zoomed[0] < 200);
+            Assert.Equal(zoomed.Take(2), Ui.Run(() => pressure.plt.Axis().Take(2)));
+
+            ToolStripItem[] menu = Ui.Run(() => pressure.ContextMenuStrip.Items.Cast<ToolStripItem>().ToArray());
+            Assert.Equal(new[] { "Copy Image", "Help", "Reset Scale" }, menu.Select(item => item.Text));
+            Ui.Run(() => menu[2].PerformClick());
+            Assert.Equal(new double[] { -360, 360 }, Ui.Run(() => pressure.plt.Axis().Take(2)));
+            Ui.Run(() => Clipboard.Clear());
+            Ui.Run(() => menu[0].PerformClick());
+            Assert.True(Ui.Run(() => Clipboard.ContainsImage()));
         }
 
         [Fact]

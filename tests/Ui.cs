@@ -90,8 +90,8 @@ namespace ECHO.Tests
         /// <summary>
         /// Waits on a worker thread for the next modal dialog (a message box or a file dialog), or
         /// the next one with the caption given,
-        /// records its caption and message, then presses the button named answer; for a file
-        /// dialog, fileName is typed into its file name box first. The function returned gives
+        /// records its caption and message, then presses the button named answer; text given as
+        /// fileName is typed into its file name or text box first. The function returned gives
         /// that text once the dialog has been answered.
         /// </summary>
         public static Func<string> AnswerDialog(string answer, string fileName = null, string caption = null)
@@ -113,7 +113,7 @@ namespace ECHO.Tests
                         var controls = Descendants(dialog).ToList();
                         if (fileName != null)
                         {
-                            controls.OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = fileName;
+                            controls.Where(c => c is TextBox || c is ComboBox box && box.DropDownStyle == ComboBoxStyle.DropDown).First().Text = fileName;
                         }
                         FieldInfo message = dialog.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
                         string text = dialog.Text + ": " + message?.GetValue(dialog);
