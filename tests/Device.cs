@@ -74,6 +74,34 @@ namespace ECHO.Tests
     }
 
     /// <summary>
+    /// A main form, shown as src/Program.cs shows it, and the device stand-in for one test.
+    /// </summary>
+    public abstract class FormWithDevice : IDisposable
+    {
+        internal readonly DeviceStandIn device = new DeviceStandIn();
+        internal readonly EchoForm form = Ui.ShowMainForm();
+
+        public void Dispose()
+        {
+            Ui.Close(form);
+            device.Dispose();
+        }
+
+        internal System.Windows.Forms.DataGridView Grid(string name) => Ui.Get<System.Windows.Forms.DataGridView>(form, name);
+
+        /// <summary>
+        /// Runs and waits until the form has taken the device's first message in.
+        /// </summary>
+        internal void Run()
+        {
+            Func<int> running = () => Ui.Get<System.Windows.Forms.ListBox>(form, "statusListBox").Items.Cast<string>().Count(item => item.EndsWith("Running."));
+            int before = Ui.Run(running);
+            Ui.Click(form, "ButtonRun_ClickEventHandler");
+            Assert.True(Ui.WaitFor(() => running() > before), "no calibration arrived");
+        }
+    }
+
+    /// <summary>
     /// A TcpClient, built with callbacks as the form builds it, whose reader thread runs on a socket
     /// of the test's own, so that a test sends the device's messages itself.
     /// </summary>

@@ -12,25 +12,8 @@ namespace ECHO.Tests
     /// <summary>
     /// The Measure page against the device stand-in, driven through the form's own handlers.
     /// </summary>
-    public class MeasureTests : IDisposable
+    public class MeasureTests : FormWithDevice
     {
-        private readonly DeviceStandIn device = new DeviceStandIn();
-        private readonly EchoForm form = Ui.ShowMainForm();
-
-        public void Dispose()
-        {
-            Ui.Close(form);
-            device.Dispose();
-        }
-
-        private DataGridView Grid(string name) => Ui.Get<DataGridView>(form, name);
-
-        private void Run()
-        {
-            Ui.Click(form, "ButtonRun_ClickEventHandler");
-            Assert.True(Ui.WaitFor(() => Grid("calGridView").Rows.Count == 10), "no calibration arrived");
-        }
-
         [Fact]
         public void RunFillsTheTablesAndShowsLiveResults()
         {

@@ -10,30 +10,8 @@ namespace ECHO.Tests
     /// <summary>
     /// The Setup page's configuration jobs, driven through the form's own handlers and dialogs.
     /// </summary>
-    public class SetupTests : IDisposable
+    public class SetupTests : FormWithDevice
     {
-        private readonly DeviceStandIn device = new DeviceStandIn();
-        private readonly EchoForm form = Ui.ShowMainForm();
-
-        public void Dispose()
-        {
-            Ui.Close(form);
-            device.Dispose();
-        }
-
-        private DataGridView Grid(string name) => Ui.Get<DataGridView>(form, name);
-
-        /// <summary>
-        /// Runs and waits until the form has taken the device's first message in.
-        /// </summary>
-        private void Run()
-        {
-            Func<int> running = () => Ui.Get<ListBox>(form, "statusListBox").Items.Cast<string>().Count(item => item.EndsWith("Running."));
-            int before = Ui.Run(running);
-            Ui.Click(form, "ButtonRun_ClickEventHandler");
-            Assert.True(Ui.WaitFor(() => running() > before), "no calibration arrived");
-        }
-
         private string Answered(string answer, string handler)
         {
             Func<string> dialog = Ui.AnswerDialog(answer);
