@@ -41,7 +41,7 @@ namespace ECHO.Tests
         }
 
         [Fact]
-        public void CalibrationEditsAreClampedAndForceTimeDomainShowsTheScope()
+        public void CalibrationEditsAreClampedAndForceTimeDomainShowsAndRecordsTheScope()
         {
             Run();
             Ui.Click(form, "ButtonShowCal_ClickEventHandler");
@@ -58,6 +58,20 @@ namespace ECHO.Tests
             Assert.True(Ui.WaitFor(() => statistics.Visible && !Grid("resultsGridView").Visible));
             // CH1 carries cylinder pressure over gain 20: its maximum lies above its minimum.
             Assert.True(Ui.WaitFor(() => (double)statistics.Rows[1].Cells[1].Value > (double)statistics.Rows[2].Cells[1].Value + 1));
+
+            // Normal mode centres each window on a rising edge of CH1 through the 1.5 V level.
+            Ui.Run(() => Ui.Get<LabelAndComboBox>(form, "triggerModeInput").comboBox.SelectedIndex = 2);
+            Assert.True(Ui.WaitFor(() => Math.Abs((double)statistics.Rows[0].Cells[1].Value - 1.5) < 0.2));
+
+            string folder = Path.Combine(Path.GetTempPath(), "echo-record-" + Guid.NewGuid());
+            Directory.CreateDirectory(folder);
+            Ui.Set(form, "savePath", folder);
+            Ui.Click(form, "ButtonRecord_ClickEventHandler");
+            Ui.AssertStatus(form, "Saved data to");
+            string[] lines = File.ReadAllLines(Directory.GetFiles(folder).Single());
+            Assert.Equal(new[] { "File Type,Time Domain File", "Total Duration (sec),0.2" }, new[] { lines[0], lines[3] });
+            Assert.Equal(10000, lines.Length - 10);
+            Directory.Delete(folder, true);
         }
 
         [Fact]
@@ -91,7 +105,7 @@ namespace ECHO.Tests
         }
 
         [Fact]
-        public void RecordWritesTheRequestedCyclesAndRefusesZero()
+        public void RecordWritesTheRequestedCyclesAndRefusesOutOfRangeSettings()
         {
             Run();
             string folder = Path.Combine(Path.GetTempPath(), "echo-record-" + Guid.NewGuid());
@@ -103,6 +117,10 @@ namespace ECHO.Tests
             Ui.Run(() => settings.Rows[0].Cells[1].Value = 0u);
             Assert.Contains("outside of allowed range", refusal());
             Assert.Equal(200u, Ui.Run(() => settings.Rows[0].Cells[1].Value));
+            refusal = Ui.AnswerDialog("OK");
+            Ui.Run(() => settings.Rows[0].Cells[2].Value = 10.0);
+            Assert.Contains("outside of allowed range [0.01 to 5]", refusal());
+            Assert.Equal(0.2, Ui.Run(() => settings.Rows[0].Cells[2].Value));
 
             Ui.Run(() => settings.Rows[0].Cells[1].Value = 3u);
             Ui.Click(form, "ButtonRecord_ClickEventHandler");
