@@ -82,31 +82,37 @@ namespace EchoDevice
                 // The client reads the static message alone, so the stream starts a little later.
                 Thread.Sleep(300);
 
-                double engineAngle = 0, analysisMicroseconds = 0;
+                double engineAngle = 0;
                 long sample = 0;
+                // Each message reports how long the stand-in took to compute and to send the one
+                // before, in µs, as its real-time and post analysis times.
+                var analysisTimes = new double[2];
+                var stopwatch = new Stopwatch();
+                Action<Func<byte[]>> send = build =>
+                {
+                    stopwatch.Restart();
+                    byte[] message = build();
+                    analysisTimes[0] = stopwatch.Elapsed.TotalMilliseconds * 1000;
+                    stopwatch.Restart();
+                    client.Send(message);
+                    analysisTimes[1] = stopwatch.Elapsed.TotalMilliseconds * 1000;
+                };
                 for (int cycle = 0; ; cycle++)
                 {
-                    // Each message reports how long the stand-in took to compute the one before.
-                    var stopwatch = Stopwatch.StartNew();
                     if (Value(analysisCal, "Force Time Domain") == 1)
                     {
-                        byte[] message = TimeDomainMessage(ref engineAngle, ref sample, cycle, analysisMicroseconds);
-                        analysisMicroseconds = stopwatch.Elapsed.TotalMilliseconds * 1000;
-                        client.Send(message);
+                        send(() => TimeDomainMessage(ref engineAngle, ref sample, cycle, analysisTimes));
                         Thread.Sleep(1000 * SAMPLES_PER_T_MESSAGE / SAMPLES_PER_SECOND);
                         continue;
                     }
                     for (int fo = 0; fo < numberOfCylinders; fo++)
                     {
-                        stopwatch.Restart();
-                        byte[] message = CrankAngleMessage(fo, sharedChannels, cycle, analysisMicroseconds);
-                        analysisMicroseconds = stopwatch.Elapsed.TotalMilliseconds * 1000;
-                        client.Send(message);
+                        send(() => CrankAngleMessage(fo, sharedChannels, cycle, analysisTimes));
                         Thread.Sleep(20 / numberOfCylinders + 1);
                     }
                     if (cycle % 10 == 0)
                     {
-                        client.Send(Message('V', StatusBlock(4, cycle, analysisMicroseconds)));
+                        send(() => Message('V', StatusBlock(4, cycle, analysisTimes)));
                         Thread.Sleep(2);
                     }
                 }
@@ -201,14 +207,14 @@ namespace EchoDevice
         /// last fault, sync attempts and failures, CAN sent and failed, engine RPM, real-time and
         /// post analysis times in µs, and 20 reserved bytes.
         /// </summary>
-        static List<byte> StatusBlock(uint state, int cycle, double analysisMicroseconds)
+        static List<byte> StatusBlock(uint state, int cycle, double[] analysisTimes)
         {
             var block = new List<byte>();
             foreach (uint value in new uint[] { 476, state, 0, 1, 0, (uint)cycle, 0 })
             {
                 block.AddRange(BitConverter.GetBytes(value));
             }
-            foreach (double value in new[] { RPM, analysisMicroseconds, analysisMicroseconds / 2 })
+            foreach (double value in new[] { RPM, analysisTimes[0], analysisTimes[1] })
             {
                 block.AddRange(BitConverter.GetBytes(Scaled(value)));
             }
@@ -266,7 +272,7 @@ namespace EchoDevice
             return pressure;
         }
 
-        static byte[] CrankAngleMessage(int firingOrder, int[] sharedChannels, int cycle, double analysisMicroseconds)
+        static byte[] CrankAngleMessage(int firingOrder, int[] sharedChannels, int cycle, double[] analysisTimes)
         {
             double[] pressure = CylinderPressure(out double[] volume, out double gamma);
             double intakeKelvin = Value(analysisCal, "Intake Temperature (degC)") + 273.15;
@@ -303,7 +309,7 @@ namespace EchoDevice
             }
             double grossImep = grossWork / displacement / 1e5, netImep = netWork / displacement / 1e5;
 
-            var body = StatusBlock(4, cycle, analysisMicroseconds);
+            var body = StatusBlock(4, cycle, analysisTimes);
             body.AddRange(BitConverter.GetBytes((uint)firingOrder));
             double[] results =
             {
@@ -343,7 +349,7 @@ namespace EchoDevice
         /// 1000 samples (20 ms) of the 8 analog channels as raw counts ((volts + 10) * 100000) and
         /// the crank-tooth and cam counters, continuing at engineAngle.
         /// </summary>
-        static byte[] TimeDomainMessage(ref double engineAngle, ref long sample, int cycle, double analysisMicroseconds)
+        static byte[] TimeDomainMessage(ref double engineAngle, ref long sample, int cycle, double[] analysisTimes)
         {
             double[] pressure = CylinderPressure(out _, out _);
             int numberOfCylinders = (int)Value(engineCal, "Number of Cylinders");
@@ -353,7 +359,7 @@ namespace EchoDevice
             {
                 channels = channelCal.Select(c => (string[])c.Clone()).ToArray();
             }
-            var body = StatusBlock(6, cycle, analysisMicroseconds);
+            var body = StatusBlock(6, cycle, analysisTimes);
             body.AddRange(BitConverter.GetBytes((uint)(SAMPLES_PER_T_MESSAGE * 10)));
             for (int n = 0; n < SAMPLES_PER_T_MESSAGE; n++, sample++)
             {
