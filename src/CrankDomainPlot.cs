@@ -167,11 +167,11 @@ namespace HighSpeedDataAnalyzer
 
             // Each pane reports the height it used, so hidden panes collapse and later ones move
             // up.
-            currentYLoc += presPlot.ScaleGraph(plotToDisplay[0], MARGIN, currentYLoc, overallWidth, heightEach);
-            currentYLoc += hrrPlot.ScaleGraph(plotToDisplay[1], MARGIN, currentYLoc, overallWidth, heightEach);
-            currentYLoc += prrPlot.ScaleGraph(plotToDisplay[2], MARGIN, currentYLoc, overallWidth, heightEach);
-            currentYLoc += sharedAnalogPlot.ScaleGraph(plotToDisplay[3], MARGIN, currentYLoc, overallWidth, heightEach);
-            currentYLoc += riPlot.ScaleGraph(plotToDisplay[4], MARGIN, currentYLoc, overallWidth, heightEach);
+            currentYLoc += presPlot.ScaleGraph(plotToDisplay[0], XLoc, currentYLoc, overallWidth, heightEach);
+            currentYLoc += hrrPlot.ScaleGraph(plotToDisplay[1], XLoc, currentYLoc, overallWidth, heightEach);
+            currentYLoc += prrPlot.ScaleGraph(plotToDisplay[2], XLoc, currentYLoc, overallWidth, heightEach);
+            currentYLoc += sharedAnalogPlot.ScaleGraph(plotToDisplay[3], XLoc, currentYLoc, overallWidth, heightEach);
+            currentYLoc += riPlot.ScaleGraph(plotToDisplay[4], XLoc, currentYLoc, overallWidth, heightEach);
 
             // Re-arms first-plot mode, so the next data update resets all scales before zoom sync
             // resumes.

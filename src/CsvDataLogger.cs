@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Text;
 
@@ -6,7 +7,7 @@ namespace HighSpeedDataAnalyzer
 {
     /// <summary>
     /// Writes captured data as CSV: a short header block, column captions, then one row per sample
-    /// or crank-angle step.
+    /// or crank-angle step. Numbers are written with a decimal point whatever the culture.
     /// </summary>
     class CsvDataLogger
     {
@@ -36,7 +37,7 @@ namespace HighSpeedDataAnalyzer
             csvString.Append("Time Recorded," + System.DateTime.Now.ToString(LOG_FILE_TIME_FORMAT)); csvString.Append("\n");
             // Duration assumes a fixed rate of 50,000 samples per second: 100,000 samples give 2
             // seconds.
-            csvString.Append("Total Duration (sec),"+ (data.time.Length/50000.0).ToString()); csvString.Append("\n");
+            csvString.Append("Total Duration (sec),"+ (data.time.Length/50000.0).ToString(CultureInfo.InvariantCulture)); csvString.Append("\n");
             csvString.Append("Number of Cylinders," + numberOfCylinders.ToString()); csvString.Append("\n");
             // The channel count written here is fixed at 8 regardless of the array lengths in
             // data.
@@ -66,14 +67,14 @@ namespace HighSpeedDataAnalyzer
             {
 
                 // Row 3 gives 3 / 50000 = 0.00006 seconds.
-                csvString.Append(i / 50000.0).Append(",");
+                csvString.Append((i / 50000.0).ToString(CultureInfo.InvariantCulture)).Append(",");
                 for (int j = 0; j < data.analogChannels.Length; j++)
                 {
-                    csvString.Append(data.analogChannels[j][i]).Append(",");
+                    csvString.Append(data.analogChannels[j][i].ToString(CultureInfo.InvariantCulture)).Append(",");
                 }
                 for (int j = 0; j < data.counterChannels.Length; j++)
                 {
-                    csvString.Append(data.counterChannels[j][i]).Append(",");
+                    csvString.Append(data.counterChannels[j][i].ToString(CultureInfo.InvariantCulture)).Append(",");
                 }
                 csvString.Append("\n");
             }
@@ -141,7 +142,7 @@ namespace HighSpeedDataAnalyzer
             {
                 foreach (CylinderData cylinder in cycles[i].getCylinders())
                 {
-                    csvString.Append(cylinder.analysisResult.crankAngle50).Append(sep);
+                    csvString.Append(cylinder.analysisResult.crankAngle50.ToString(CultureInfo.InvariantCulture)).Append(sep);
                     if (LastFO(cylinder.firingOrder, numberOfCylinders - 1))
                     {
                         csvString.Append(sharedAnalogCommas);
@@ -155,7 +156,7 @@ namespace HighSpeedDataAnalyzer
             {
                 foreach (CylinderData cylinder in cycles[i].getCylinders())
                 {
-                    csvString.Append(cylinder.analysisResult.grossImep).Append(sep);
+                    csvString.Append(cylinder.analysisResult.grossImep.ToString(CultureInfo.InvariantCulture)).Append(sep);
                     if (LastFO(cylinder.firingOrder, numberOfCylinders - 1))
                     {
                         csvString.Append(sharedAnalogCommas);
@@ -168,7 +169,7 @@ namespace HighSpeedDataAnalyzer
             {
                 foreach (CylinderData cylinder in cycles[i].getCylinders())
                 {
-                    csvString.Append(cylinder.analysisResult.netImep).Append(sep);
+                    csvString.Append(cylinder.analysisResult.netImep.ToString(CultureInfo.InvariantCulture)).Append(sep);
                     if (LastFO(cylinder.firingOrder, numberOfCylinders - 1))
                     {
                         csvString.Append(sharedAnalogCommas);
@@ -181,7 +182,7 @@ namespace HighSpeedDataAnalyzer
             {
                 foreach (CylinderData cylinder in cycles[i].getCylinders())
                 {
-                    csvString.Append(cylinder.analysisResult.pumpingLoss).Append(sep);
+                    csvString.Append(cylinder.analysisResult.pumpingLoss.ToString(CultureInfo.InvariantCulture)).Append(sep);
                     if (LastFO(cylinder.firingOrder, numberOfCylinders - 1))
                     {
                         csvString.Append(sharedAnalogCommas);
@@ -195,7 +196,7 @@ namespace HighSpeedDataAnalyzer
             {
                 foreach (CylinderData cylinder in cycles[i].getCylinders())
                 {
-                    csvString.Append(cylinder.analysisResult.maxPressure).Append(sep);
+                    csvString.Append(cylinder.analysisResult.maxPressure.ToString(CultureInfo.InvariantCulture)).Append(sep);
                     if (LastFO(cylinder.firingOrder, numberOfCylinders - 1))
                     {
                         csvString.Append(sharedAnalogCommas);
@@ -209,7 +210,7 @@ namespace HighSpeedDataAnalyzer
             {
                 foreach (CylinderData cylinder in cycles[i].getCylinders())
                 {
-                    csvString.Append(cylinder.analysisResult.maxPressureAngle).Append(sep);
+                    csvString.Append(cylinder.analysisResult.maxPressureAngle.ToString(CultureInfo.InvariantCulture)).Append(sep);
                     if (LastFO(cylinder.firingOrder, numberOfCylinders - 1))
                     {
                         csvString.Append(sharedAnalogCommas);
@@ -223,7 +224,7 @@ namespace HighSpeedDataAnalyzer
             {
                 foreach (CylinderData cylinder in cycles[i].getCylinders())
                 {
-                    csvString.Append(cylinder.analysisResult.maxPressureRiseRate).Append(sep);
+                    csvString.Append(cylinder.analysisResult.maxPressureRiseRate.ToString(CultureInfo.InvariantCulture)).Append(sep);
                     if (LastFO(cylinder.firingOrder, numberOfCylinders - 1))
                     {
                         csvString.Append(sharedAnalogCommas);
@@ -237,7 +238,7 @@ namespace HighSpeedDataAnalyzer
             {
                 foreach (CylinderData cylinder in cycles[i].getCylinders())
                 {
-                    csvString.Append(cylinder.analysisResult.heatRelease50).Append(sep);
+                    csvString.Append(cylinder.analysisResult.heatRelease50.ToString(CultureInfo.InvariantCulture)).Append(sep);
                     if (LastFO(cylinder.firingOrder, numberOfCylinders - 1))
                     {
                         csvString.Append(sharedAnalogCommas);
@@ -250,7 +251,7 @@ namespace HighSpeedDataAnalyzer
             {
                 foreach (CylinderData cylinder in cycles[i].getCylinders())
                 {
-                    csvString.Append(cylinder.analysisResult.engineSpeed).Append(sep);
+                    csvString.Append(cylinder.analysisResult.engineSpeed.ToString(CultureInfo.InvariantCulture)).Append(sep);
                     if (LastFO(cylinder.firingOrder, numberOfCylinders - 1))
                     {
                         csvString.Append(sharedAnalogCommas);
@@ -263,7 +264,7 @@ namespace HighSpeedDataAnalyzer
             {
                 foreach (CylinderData cylinder in cycles[i].getCylinders())
                 {
-                    csvString.Append(cylinder.analysisResult.pressureManifold).Append(sep);
+                    csvString.Append(cylinder.analysisResult.pressureManifold.ToString(CultureInfo.InvariantCulture)).Append(sep);
                     if (LastFO(cylinder.firingOrder, numberOfCylinders - 1))
                     {
                         csvString.Append(sharedAnalogCommas);
@@ -277,7 +278,7 @@ namespace HighSpeedDataAnalyzer
             {
                 foreach (CylinderData cylinder in cycles[i].getCylinders())
                 {
-                    csvString.Append(cylinder.analysisResult.pressureShift).Append(sep);
+                    csvString.Append(cylinder.analysisResult.pressureShift.ToString(CultureInfo.InvariantCulture)).Append(sep);
                     if (LastFO(cylinder.firingOrder, numberOfCylinders - 1))
                     {
                         csvString.Append(sharedAnalogCommas);
@@ -291,7 +292,7 @@ namespace HighSpeedDataAnalyzer
             {
                 foreach (CylinderData cylinder in cycles[i].getCylinders())
                 {
-                    csvString.Append(cylinder.analysisResult.maxRingingIntensity).Append(sep);
+                    csvString.Append(cylinder.analysisResult.maxRingingIntensity.ToString(CultureInfo.InvariantCulture)).Append(sep);
                     if (LastFO(cylinder.firingOrder, numberOfCylinders - 1))
                     {
                         csvString.Append(sharedAnalogCommas);
@@ -324,27 +325,27 @@ namespace HighSpeedDataAnalyzer
                 // array: row 360 reads index 0 and row 1079 reads index 719; rows outside that
                 // window write 0.
                 int crankAngle = cycleSize - 360;
-                csvString.Append(x).Append(",");
+                csvString.Append(x.ToString(CultureInfo.InvariantCulture)).Append(",");
                 for (int j = 0; j < numberOfCycles; j++)
                 {
                     foreach (CylinderData cylinder in cycles[j].getCylinders())
                     {
-                        csvString.Append(cylinder.pressureArray[cycleSize]).Append(",");
+                        csvString.Append(cylinder.pressureArray[cycleSize].ToString(CultureInfo.InvariantCulture)).Append(",");
 
                         double pressureRiseRate = (crankAngle >= 0 && crankAngle < 720) ? cylinder.pressureRiseRateArray[crankAngle] : 0.0;
-                        csvString.Append(pressureRiseRate).Append(",");
+                        csvString.Append(pressureRiseRate.ToString(CultureInfo.InvariantCulture)).Append(",");
                        
                         double heatReleaseRate = (crankAngle >= 0 && crankAngle < 720) ? cylinder.heatReleaseRateArray[crankAngle] : 0.0;
-                        csvString.Append(heatReleaseRate).Append(",");
+                        csvString.Append(heatReleaseRate.ToString(CultureInfo.InvariantCulture)).Append(",");
 
                         double ringingIntensity = (crankAngle >= 0 && crankAngle < 720) ? cylinder.ringingIntensityArray[crankAngle] : 0.0;
-                        csvString.Append(ringingIntensity).Append(",");
+                        csvString.Append(ringingIntensity.ToString(CultureInfo.InvariantCulture)).Append(",");
 
                     }
 
                     for (int y = 0; y < sharedAnalogLegend.Count; y++)
                     {
-                        csvString.Append(cycles[j].GetSharedAnalog()[y][cycleSize]).Append(",");
+                        csvString.Append(cycles[j].GetSharedAnalog()[y][cycleSize].ToString(CultureInfo.InvariantCulture)).Append(",");
                     }
                 }
                 csvString.Append("\n");

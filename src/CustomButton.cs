@@ -21,9 +21,12 @@ namespace HighSpeedDataAnalyzer
             toolTip.SetToolTip(this, toolTipText);
 
             // The icon is read from the embedded resource "ECHO.icons.<imageName>.png" and scaled
-            // to a square of three margins.
-            Image img = Image.FromStream(myAssembly.GetManifestResourceStream("ECHO.icons." + imageName + ".png"));
-            Image = new Bitmap(img, new Size(3 * margin, 3 * margin));
+            // to a square of three margins; the stream and the decoded image are released once copied.
+            using (var stream = myAssembly.GetManifestResourceStream("ECHO.icons." + imageName + ".png"))
+            using (Image img = Image.FromStream(stream))
+            {
+                Image = new Bitmap(img, new Size(3 * margin, 3 * margin));
+            }
             this.Text = imageName;
 
             this.Font = new Font(this.Font.FontFamily, 8);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using ScottPlot;
 using System.Windows.Forms;
 using System.Drawing;
@@ -163,28 +164,27 @@ Zoom Evenly          : CTRL+SHIFT+Right-click-drag
         private void CustomPlot_MouseDoubleClick(object sender, MouseEventArgs e)
         {
             PlotAxisLimits limitCollection = new PlotAxisLimits(plotIndex, plt.Axis());
-            // "N0" rounds to whole numbers and inserts group separators, which are stripped so
-            // they cannot clash with the comma that separates the four fields.
-            string xMin = limitCollection.limits[0].ToString($"N0").Replace(",", "");
-            string xMax = limitCollection.limits[1].ToString($"N0").Replace(",", "");
-            string yMin = limitCollection.limits[2].ToString($"N0").Replace(",", "");
-            string yMax = limitCollection.limits[3].ToString($"N0").Replace(",", "");
+            // Up to three decimals with a decimal point and no group separators, so fractional
+            // limits survive and the comma only separates the four fields.
+            string xMin = limitCollection.limits[0].ToString("0.###", CultureInfo.InvariantCulture);
+            string xMax = limitCollection.limits[1].ToString("0.###", CultureInfo.InvariantCulture);
+            string yMin = limitCollection.limits[2].ToString("0.###", CultureInfo.InvariantCulture);
+            string yMax = limitCollection.limits[3].ToString("0.###", CultureInfo.InvariantCulture);
 
             string txt = xMin + ",";
             txt += xMax + ",";
             txt += yMin + ",";
             txt += yMax;
-            // The dialog result is ignored; on Cancel the text box still holds the text shown or
-            // edited, so its contents are applied anyway.
-            ShowInputDialog(ref txt);
+            // Cancel or closing the dialog leaves the axes unchanged.
+            if (ShowInputDialog(ref txt) != DialogResult.OK) { return; }
 
             string[] strArr = txt.Split(',');
-            // Anything other than exactly four fields leaves the axes unchanged.
-            if(strArr.Length != 4) { return; }
-            double xMin1 = Convert.ToDouble(strArr[0]);
-            double xMax1 = Convert.ToDouble(strArr[1]);
-            double yMin1 = Convert.ToDouble(strArr[2]);
-            double yMax1 = Convert.ToDouble(strArr[3]);
+            // Anything other than exactly four numbers leaves the axes unchanged.
+            if(strArr.Length != 4 || !strArr.All(text => double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out _))) { return; }
+            double xMin1 = Convert.ToDouble(strArr[0], CultureInfo.InvariantCulture);
+            double xMax1 = Convert.ToDouble(strArr[1], CultureInfo.InvariantCulture);
+            double yMin1 = Convert.ToDouble(strArr[2], CultureInfo.InvariantCulture);
+            double yMax1 = Convert.ToDouble(strArr[3], CultureInfo.InvariantCulture);
 
             plt.Axis(xMin1, xMax1, yMin1, yMax1);
             currentXMin = xMin1;
@@ -239,8 +239,9 @@ Zoom Evenly          : CTRL+SHIFT+Right-click-drag
 
 
             DialogResult result = inputBox.ShowDialog();
-            // The text is read back whatever button closed the dialog.
+            // The text is read back whatever button closed the dialog; callers check the result.
             input = textBox.Text;
+            inputBox.Dispose();
             return result;
         }
 
@@ -364,12 +365,12 @@ Zoom Evenly          : CTRL+SHIFT+Right-click-drag
                 {
                     if (lineSelectionList[i])
                     {
-                        // Shows up to currentXMax points. With currentXMax 360 and write index
-                        // 1000, length is 360.
-                        int length = Math.Min((int)currentXMax, rollingIndexArray[i] + 1);
-                        // With length 360 and write index 1000, indexShift is 639; when that would
+                        // Shows up to currentXMax points, ending at the newest sample. With
+                        // currentXMax 360 and write index 1000, length is 360.
+                        int length = Math.Min((int)currentXMax, rollingIndexArray[i]);
+                        // With length 360 and write index 1000, indexShift is 640; when that would
                         // go negative, drawing starts at slot 0.
-                        int indexShift = rollingIndexArray[i] - length - 1;
+                        int indexShift = rollingIndexArray[i] - length;
                         if(indexShift < 0) { indexShift = 0; }
                         
                         // X values start at slot 1 so each point sits one position past its buffer

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Globalization;
 using System.Drawing;
 using System.Windows.Forms;
 using System.Threading;
@@ -73,6 +74,7 @@ namespace HighSpeedDataAnalyzer
         private readonly List<double> speedFactorList = new List<double>() { 1, 0.1, 0.25, 0.5, 0.75, 1.25, 1.5, 2.0, 3.0 };
         private bool isDataAvailable;
         private bool isPlayBackRunning;
+        private int playbackRun;
         private double playBackSpeedFacotor = 1;
         /// <summary>
         /// In crank mode this holds a zero-based cycle index, which may be fractional at slow
@@ -288,7 +290,7 @@ namespace HighSpeedDataAnalyzer
                                 // wrap-around.
                                 String unit = (fileType == TIME_DOMAIN_FILE) ? " (sec)" : " (cycle)";
                                 playback_datasSet.Tables[FILE_INFO_TABLE_ID].Rows[0][FILE_INFO_TABLE_COL3] = content + unit;
-                                totalDuration = Convert.ToDouble(content);
+                                totalDuration = Convert.ToDouble(content, CultureInfo.InvariantCulture);
                             }
                             else if (numOfRows == 4)
                             {
@@ -347,18 +349,18 @@ namespace HighSpeedDataAnalyzer
                                     int initRow = NUMBER_OF_ANALYSIS_ARRAY + 0;
                                     AnalysisResult analysisResult = new AnalysisResult()
                                     {
-                                        crankAngle50 = Convert.ToDouble(fileLines[initRow++][initCol]),
-                                        grossImep = Convert.ToDouble(fileLines[initRow++][initCol]),
-                                        netImep = Convert.ToDouble(fileLines[initRow++][initCol]),
-                                        pumpingLoss = Convert.ToDouble(fileLines[initRow++][initCol]),
-                                        maxPressure = Convert.ToDouble(fileLines[initRow++][initCol]),
-                                        maxPressureAngle = Convert.ToDouble(fileLines[initRow++][initCol]),
-                                        maxPressureRiseRate = Convert.ToDouble(fileLines[initRow++][initCol]),
-                                        heatRelease50 = Convert.ToDouble(fileLines[initRow++][initCol]),
-                                        engineSpeed = Convert.ToDouble(fileLines[initRow++][initCol]),
-                                        pressureManifold = Convert.ToDouble(fileLines[initRow++][initCol]),
-                                        pressureShift = Convert.ToDouble(fileLines[initRow++][initCol]),
-                                        maxRingingIntensity = Convert.ToDouble(fileLines[initRow++][initCol])
+                                        crankAngle50 = Convert.ToDouble(fileLines[initRow++][initCol], CultureInfo.InvariantCulture),
+                                        grossImep = Convert.ToDouble(fileLines[initRow++][initCol], CultureInfo.InvariantCulture),
+                                        netImep = Convert.ToDouble(fileLines[initRow++][initCol], CultureInfo.InvariantCulture),
+                                        pumpingLoss = Convert.ToDouble(fileLines[initRow++][initCol], CultureInfo.InvariantCulture),
+                                        maxPressure = Convert.ToDouble(fileLines[initRow++][initCol], CultureInfo.InvariantCulture),
+                                        maxPressureAngle = Convert.ToDouble(fileLines[initRow++][initCol], CultureInfo.InvariantCulture),
+                                        maxPressureRiseRate = Convert.ToDouble(fileLines[initRow++][initCol], CultureInfo.InvariantCulture),
+                                        heatRelease50 = Convert.ToDouble(fileLines[initRow++][initCol], CultureInfo.InvariantCulture),
+                                        engineSpeed = Convert.ToDouble(fileLines[initRow++][initCol], CultureInfo.InvariantCulture),
+                                        pressureManifold = Convert.ToDouble(fileLines[initRow++][initCol], CultureInfo.InvariantCulture),
+                                        pressureShift = Convert.ToDouble(fileLines[initRow++][initCol], CultureInfo.InvariantCulture),
+                                        maxRingingIntensity = Convert.ToDouble(fileLines[initRow++][initCol], CultureInfo.InvariantCulture)
                                     };
 
                                     // get raw data
@@ -374,7 +376,7 @@ namespace HighSpeedDataAnalyzer
                                     for (int i = 0; i < 1440; i++)
                                     {
                                         crankAngleArray[i] = segAngle;
-                                        pressureTraceArray[i] = Convert.ToDouble(fileLines[i + initRow][initCol]);
+                                        pressureTraceArray[i] = Convert.ToDouble(fileLines[i + initRow][initCol], CultureInfo.InvariantCulture);
                                         // getting shared analog, no matter how many, they all come after the last cylinder
                                         if (cylInd == numberOfCylinders - 1)
                                         {
@@ -385,7 +387,7 @@ namespace HighSpeedDataAnalyzer
                                                 {
                                                     sharedAnalogArrayLegend.Add(fileLines[initRow - 1][initCol + saIdx + NUM_OF_ANALYSIS_ARRAY]);
                                                 }
-                                                sharedAnalogArray[saIdx][i] = Convert.ToDouble(fileLines[i + initRow][initCol + saIdx + NUM_OF_ANALYSIS_ARRAY]);
+                                                sharedAnalogArray[saIdx][i] = Convert.ToDouble(fileLines[i + initRow][initCol + saIdx + NUM_OF_ANALYSIS_ARRAY], CultureInfo.InvariantCulture);
                                             }
                                         }
                                         segAngle += 0.5;
@@ -406,9 +408,9 @@ namespace HighSpeedDataAnalyzer
                                     for (int i = 0; i < 720; i++)
                                     {
                                         cycleAngleArray[i] = segAngle;
-                                        pressureDerivativeArray[i] = Convert.ToDouble(fileLines[i + initRow][initCol + 3]);
-                                        torqueArray[i] = Convert.ToDouble(fileLines[i + initRow][initCol + 1]);
-                                        volumeArray[i] = Convert.ToDouble(fileLines[i + initRow][initCol + 2]);
+                                        pressureDerivativeArray[i] = Convert.ToDouble(fileLines[i + initRow][initCol + 3], CultureInfo.InvariantCulture);
+                                        torqueArray[i] = Convert.ToDouble(fileLines[i + initRow][initCol + 1], CultureInfo.InvariantCulture);
+                                        volumeArray[i] = Convert.ToDouble(fileLines[i + initRow][initCol + 2], CultureInfo.InvariantCulture);
                                         segAngle += 0.5;
                                     }
                                     CylinderData cylData = new CylinderData((uint)cycleDataIdx, (uint)cylInd, analysisResult, crankAngleArray, pressureTraceArray,
@@ -468,13 +470,13 @@ namespace HighSpeedDataAnalyzer
                                 // Column 0 is the time stamp, columns 1 to 8 are the eight analog
                                 // or digital channels, and columns 9 and 10 are the two extra
                                 // channels.
-                                timePointArray[idx] = Convert.ToDouble(fileLines[idx + extraRows][COL_START_OFFSET - 1]);
+                                timePointArray[idx] = Convert.ToDouble(fileLines[idx + extraRows][COL_START_OFFSET - 1], CultureInfo.InvariantCulture);
                                 for (int i = 0; i < 8; i++)
                                 {
-                                    analogOrDigitalArray[i][idx] = Convert.ToDouble(fileLines[idx + extraRows][i + COL_START_OFFSET]);
+                                    analogOrDigitalArray[i][idx] = Convert.ToDouble(fileLines[idx + extraRows][i + COL_START_OFFSET], CultureInfo.InvariantCulture);
                                     if (i < 2)
                                     {
-                                        extraChannelArray[i][idx] = Convert.ToDouble(fileLines[idx + extraRows][i + COL_START_OFFSET + 8]);
+                                        extraChannelArray[i][idx] = Convert.ToDouble(fileLines[idx + extraRows][i + COL_START_OFFSET + 8], CultureInfo.InvariantCulture);
                                     }
                                 }
                             }
@@ -526,8 +528,9 @@ namespace HighSpeedDataAnalyzer
                 buttonPause.Visible = true;
                 isPlayBackRunning = true;
                 // Each Play click starts a new thread. The thread runs until isPlayBackRunning is
-                // cleared.
-                Thread t = new Thread(UpdatePlaybackUI);
+                // cleared or a later Play click starts another.
+                int run = ++playbackRun;
+                Thread t = new Thread(() => UpdatePlaybackUI(run));
                 t.Start();
             }
             else
@@ -617,11 +620,11 @@ namespace HighSpeedDataAnalyzer
         /// Runs on a background thread. Each frame draws the current position, advances it, and
         /// sleeps UI_UPDATE_PERIOD ms.
         /// </summary>
-        private void UpdatePlaybackUI()
+        private void UpdatePlaybackUI(int run)
         {
             try
             {
-                while (isPlayBackRunning)
+                while (isPlayBackRunning && run == playbackRun)
                 {
                     if(fileType == CRANK_DOMAIN_FILE)
                     {
@@ -647,7 +650,9 @@ namespace HighSpeedDataAnalyzer
                         {
                             newCycle = 1;
                         }
-                        playback_datasSet.Tables[FILE_INFO_TABLE_ID].Rows[0][FILE_INFO_TABLE_COL4] = newCycle;
+                        // The table is bound to the file info grid, so it is written on the UI
+                        // thread.
+                        trackbarCurrentPosition.Invoke(new Action(() => playback_datasSet.Tables[FILE_INFO_TABLE_ID].Rows[0][FILE_INFO_TABLE_COL4] = newCycle));
                     }
                     else if(fileType == TIME_DOMAIN_FILE)
                     {
@@ -656,7 +661,7 @@ namespace HighSpeedDataAnalyzer
                         // Each frame adds 1 ms of recording times the speed factor, and frames are
                         // about 10 ms apart. The position wraps at the total duration.
                         currentPosition = (currentPosition + 0.001 * playBackSpeedFacotor) % totalDuration;
-                        playback_datasSet.Tables[FILE_INFO_TABLE_ID].Rows[0][FILE_INFO_TABLE_COL4] = currentPosition;
+                        trackbarCurrentPosition.Invoke(new Action(() => playback_datasSet.Tables[FILE_INFO_TABLE_ID].Rows[0][FILE_INFO_TABLE_COL4] = currentPosition));
                     }
 
                     // The trackbar is changed through Invoke because this code runs off the UI
@@ -674,10 +679,10 @@ namespace HighSpeedDataAnalyzer
                 // After an exception, playback waits a second and then continues on a fresh thread
                 // if it was not paused meanwhile.
                 Thread.Sleep(1000);
-                if (isPlayBackRunning)
+                if (isPlayBackRunning && run == playbackRun)
                 {
                     // call function to update UI
-                    Thread t = new Thread(UpdatePlaybackUI);
+                    Thread t = new Thread(() => UpdatePlaybackUI(run));
                     t.Start();
                 }
                 return;

@@ -68,24 +68,24 @@ namespace HighSpeedDataAnalyzer
                 // checked; checkboxes 5 to 9 sit on the second row.
                 if (i < 1)
                 {
-                    CreateCheckBox(checkBoxArray[i], checkBoxGroup, xLoc, 2 * margin, Utility.analysisResultList[i], false);
+                    CreateCheckBox(ref checkBoxArray[i], checkBoxGroup, xLoc, 2 * margin, Utility.analysisResultList[i], false);
                     xLoc += checkBoxArray[i].Width + margin;
                 }
                 else if (i < 5)
                 {
-                    CreateCheckBox(checkBoxArray[i], checkBoxGroup, xLoc, 2 * margin, Utility.analysisResultList[i], i < 4);
+                    CreateCheckBox(ref checkBoxArray[i], checkBoxGroup, xLoc, 2 * margin, Utility.analysisResultList[i], i < 4);
                     xLoc += checkBoxArray[i].Width + margin;
                 }
                 else if (i < 6)
                 {
                     // The yLoc counter is used here as the horizontal position of the second row,
                     // and 4 * margin is its vertical position.
-                    CreateCheckBox(checkBoxArray[i], checkBoxGroup, yLoc, 4 * margin, Utility.analysisResultList[i], false);
+                    CreateCheckBox(ref checkBoxArray[i], checkBoxGroup, yLoc, 4 * margin, Utility.analysisResultList[i], false);
                     yLoc += checkBoxArray[i].Width + margin;
                 }
                 else
                 {
-                    CreateCheckBox(checkBoxArray[i], checkBoxGroup, yLoc, 4 * margin, Utility.analysisResultList[i], false);
+                    CreateCheckBox(ref checkBoxArray[i], checkBoxGroup, yLoc, 4 * margin, Utility.analysisResultList[i], false);
                     yLoc += checkBoxArray[i].Width + margin;
                 }
             }
@@ -98,11 +98,10 @@ namespace HighSpeedDataAnalyzer
         }
 
         /// <summary>
-        /// The checkbox passed in is replaced by a new instance, so the array slot keeps the
-        /// unparented instance from the constructor; ResizePlotArea therefore reads state from the
-        /// group's controls, never from checkBoxArray.
+        /// The checkbox passed in is replaced by a new instance, which the array slot then holds;
+        /// ResizePlotArea reads state from the group's controls.
         /// </summary>
-        private void CreateCheckBox(CheckBox checkBox, GroupBox groupBox, int xLoc, int yLoc, string text, bool isChecked)
+        private void CreateCheckBox(ref CheckBox checkBox, GroupBox groupBox, int xLoc, int yLoc, string text, bool isChecked)
         {
             checkBox = new CheckBox
             {
@@ -166,7 +165,7 @@ namespace HighSpeedDataAnalyzer
             // 300.
             int plotHeight = overallHeight / plotCount;
 
-            plotCollection.ScalePlotCollection(plotIsChecked, MARGIN, YLoc, overallWidth, plotHeight);
+            plotCollection.ScalePlotCollection(plotIsChecked, XLoc, YLoc, overallWidth, plotHeight);
         }
 
         private void AxisChanged_EventHandler(PlotAxisLimits pltlimits)

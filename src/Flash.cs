@@ -1,4 +1,5 @@
 using Renci.SshNet;
+using Renci.SshNet.Common;
 using System;
 using System.IO;
 
@@ -22,6 +23,24 @@ namespace HighSpeedDataAnalyzer
             SEC = new string(ch1);
             sftpClient = new SftpClient("hsda.local", USERNAME, SEC);
             sshClient = new SshClient("hsda.local", USERNAME, SEC); 
+            sftpClient.HostKeyReceived += CheckHostKey;
+            sshClient.HostKeyReceived += CheckHostKey;
+        }
+
+        /// <summary>
+        /// The device's host key is kept at the first connection, and every later connection
+        /// must present the same key, or it fails before the password is sent.
+        /// </summary>
+        private void CheckHostKey(object sender, HostKeyEventArgs e)
+        {
+            string hostKey = Convert.ToBase64String(e.HostKey);
+            string knownHostFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "ECHO", "hsda.local.hostkey");
+            if (!File.Exists(knownHostFile))
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(knownHostFile));
+                File.WriteAllText(knownHostFile, hostKey);
+            }
+            e.CanTrust = File.ReadAllText(knownHostFile) == hostKey;
         }
 
         private void uploadResourceFile(string resourcePath, string destinationPath)

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -87,9 +88,9 @@ namespace HighSpeedDataAnalyzer
                 string line;
                 while ((line = reader.ReadLine()) != null)
                 {
-                    // One number per line; a blank or non-numeric line throws FormatException, and
-                    // parsing follows the current culture.
-                    arr[size] = Double.Parse(line);
+                    // One number per line, with a decimal point whatever the culture; a blank or
+                    // non-numeric line throws FormatException.
+                    arr[size] = Double.Parse(line, CultureInfo.InvariantCulture);
                     size++;
                 }
             }
@@ -107,10 +108,9 @@ namespace HighSpeedDataAnalyzer
 
             int idx = 0;
 
-            // Samples outside the window are replaced by the mean angle, which can never win
-            // unless no sample qualifies, in which case both references equal the mean and the
-            // pivot stays 0.
-            var average = profileAngle.Average();
+            // Samples outside the window are skipped, so the references and the pivot always come
+            // from qualifying samples; if none qualifies, the references stay at their start
+            // values and the pivot stays 0.
             for (int i = 0; i < profileSize; i++)
             {
                 double tmpAngle;
@@ -120,7 +120,7 @@ namespace HighSpeedDataAnalyzer
                 }
                 else
                 {
-                    tmpAngle = average;
+                    continue;
                 }
                 // Strict comparisons keep the first of equal angles as the pivot.
                 if (tmpAngle < refOpening)

@@ -359,13 +359,16 @@ namespace HighSpeedDataAnalyzer
 
                 // This is a ring of MAX_NUMBER_OF_CYCLES entries. When it wraps, results not yet
                 // collected by GetAnalysisResultBuffer are overwritten.
-                analysisResultArray[numOfAnalysisResultBuffer++] = ar;
-                if (numOfAnalysisResultBuffer >= MAX_NUMBER_OF_CYCLES)
+                lock (analysisResultArray)
                 {
-                    numOfAnalysisResultBuffer = 0;
-                }
+                    analysisResultArray[numOfAnalysisResultBuffer++] = ar;
+                    if (numOfAnalysisResultBuffer >= MAX_NUMBER_OF_CYCLES)
+                    {
+                        numOfAnalysisResultBuffer = 0;
+                    }
 
-                isAnalysisResultAvailable = true;
+                    isAnalysisResultAvailable = true;
+                }
                 double theta = -360;
                 double[] pTheta = new double[PRESSURE_ARRAY_SIZE];
                 double[] pValue = new double[PRESSURE_ARRAY_SIZE];
@@ -496,9 +499,8 @@ namespace HighSpeedDataAnalyzer
                             cycleDataRecordingArray[numCyclesRecorded].addSharedAnalog(sharedAnalogDataArray, numberOfSharedAnalogCh);
                             numCyclesRecorded++;
                             isWaitingForNewCycle = true;
-                            // A zero target never equals the incremented count, so recording would
-                            // continue until the index goes past the array.
-                            if (numCyclesRecorded == numberOfCyclesToRecord)
+                            // A zero target ends the recording after the first cycle.
+                            if (numCyclesRecorded >= numberOfCyclesToRecord)
                             {
                                 isRecording = false;
                                 recordingDoneCallback();
@@ -695,18 +697,22 @@ namespace HighSpeedDataAnalyzer
 
         /// <summary>
         /// Returns a copy of the results pending since the last call, then empties the buffer.
-        /// After a wrap, only entries after index 0 are counted, so older ones are lost.
+        /// After a wrap, only entries after index 0 are counted, so older ones are lost. The
+        /// generator thread stores no result meanwhile.
         /// </summary>
         public AnalysisResult[] GetAnalysisResultBuffer()
         {
-            AnalysisResult[] result = new AnalysisResult[numOfAnalysisResultBuffer];
-            for (int i = 0; i < numOfAnalysisResultBuffer; i++)
+            lock (analysisResultArray)
             {
-                result[i] = analysisResultArray[i];
+                AnalysisResult[] result = new AnalysisResult[numOfAnalysisResultBuffer];
+                for (int i = 0; i < numOfAnalysisResultBuffer; i++)
+                {
+                    result[i] = analysisResultArray[i];
+                }
+                isAnalysisResultAvailable = false;
+                numOfAnalysisResultBuffer = 0;
+                return result;
             }
-            isAnalysisResultAvailable = false;
-            numOfAnalysisResultBuffer = 0;
-            return result;
         }
 
         public bool IsAnalysisResultAvailable

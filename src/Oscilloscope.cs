@@ -290,8 +290,9 @@ namespace HighSpeedDataAnalyzer
             }
             catch (Exception)
             {
-                // Any parsing error stops this thread. A fresh one is started after a one-second
-                // pause, and the message that failed is not retried.
+                // Any parsing error stops this thread. The message that failed is dropped, and a
+                // fresh thread is started after a one-second pause.
+                isRawDataAvalible = false;
                 Thread.Sleep(1000);
                 if (isScopeAlive) // start another iteration of the SweepDataThread
                 {
@@ -379,8 +380,9 @@ namespace HighSpeedDataAnalyzer
                     counterChannels[j][i] = timeDomainData.counterChannels[j][indexConvert];
                 }
             }
-            // Advances by one window length rather than to the current position.
-            lastBufferPositionDisplayed += totalSamplesRequired;
+            // Advances to the current position, so rolling mode flags new data only once more has
+            // arrived since this window.
+            lastBufferPositionDisplayed = timeDomainBufferPos;
             if (lastBufferPositionDisplayed >= MAX_NUM_SAMPLES_IN_TIME_DOMAIN_BUFFER)
             {
                 lastBufferPositionDisplayed -= MAX_NUM_SAMPLES_IN_TIME_DOMAIN_BUFFER;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -71,6 +72,8 @@ namespace HighSpeedDataAnalyzer
 
         private IPAddress hsdaIPAddress;
         private Socket clientSocket;
+        private byte[] receiveBuffer;
+        private int bytesPending;
         private int messagePosition;
         private bool isConnected;
         private bool isTcpAlive;
@@ -277,9 +280,10 @@ namespace HighSpeedDataAnalyzer
             // Sometimes, this throws an exception
             try
             {
-                if (clientSocket != null && clientSocket.Connected)
+                if (clientSocket != null)
                 {
-                    clientSocket.Shutdown(SocketShutdown.Both);
+                    if (clientSocket.Connected)
+                        clientSocket.Shutdown(SocketShutdown.Both);
                     clientSocket.Close();
                 }
             }
@@ -296,15 +300,17 @@ namespace HighSpeedDataAnalyzer
         // 3. Called right after a successful connection with the HSDA board by 'ConnectToServer()'
         private void readDataFromServer()
         {
-            byte[] bytes = new byte[TCP_MAX_SIZE_BYTES];
+            receiveBuffer = new byte[TCP_MAX_SIZE_BYTES];
+            bytesPending = 0;
 
             try
             {
                 while (isConnected)
                 {
                     // A return of 0 means the peer closed the connection. TCP_Stop clears
-                    // isConnected, so the loop ends after the continue.
-                    int bytesReceived = clientSocket.Receive(bytes);
+                    // isConnected, so the loop ends after the continue. A message that the last
+                    // read cut short waits at the start of the buffer, and this read is appended.
+                    int bytesReceived = clientSocket.Receive(receiveBuffer, bytesPending, receiveBuffer.Length - bytesPending, SocketFlags.None);
                     if (bytesReceived == 0)
                     {
                         isConnected = false;
@@ -317,9 +323,9 @@ namespace HighSpeedDataAnalyzer
                     // analysis calibration constants, and those are displayed on the 'Engine Setup' dialog box.
                     // So, the program needs to receive the static data once.
                     if (!receivedStaticData)
-                        processStaticData(bytes, bytesReceived);
+                        processStaticData(receiveBuffer, bytesReceived);
                     else
-                        processMessage(bytes, bytesReceived);
+                        processMessage(receiveBuffer, bytesPending + bytesReceived);
                 }
             }
             catch (SocketException e)
@@ -390,7 +396,7 @@ namespace HighSpeedDataAnalyzer
                         string[] analysisData = msgArray[i].Split(analysisObj, 1000, StringSplitOptions.RemoveEmptyEntries);
                         if (analysisData.Length == 3) // Analysis calibration data
                         {
-                            analysisCalList.Add(new CalItem(Convert.ToInt32(analysisData[0]), analysisData[1], Convert.ToDouble(analysisData[2])));
+                            analysisCalList.Add(new CalItem(Convert.ToInt32(analysisData[0]), analysisData[1], Convert.ToDouble(analysisData[2], CultureInfo.InvariantCulture)));
                         }
                         else if (analysisData.Length == 6) // Channel conditioning calibration data
                         {
@@ -398,8 +404,8 @@ namespace HighSpeedDataAnalyzer
                             string name = analysisData[1];
                             string sensorType = analysisData[2];
                             int assignedFO = Convert.ToInt32(analysisData[3]);
-                            double gain = Convert.ToDouble(analysisData[4]);
-                            double offset = Convert.ToDouble(analysisData[5]);
+                            double gain = Convert.ToDouble(analysisData[4], CultureInfo.InvariantCulture);
+                            double offset = Convert.ToDouble(analysisData[5], CultureInfo.InvariantCulture);
 
                             channelCalList.Add(new CalItem(index, name, sensorType, assignedFO,gain,offset));
                         }
@@ -430,10 +436,21 @@ namespace HighSpeedDataAnalyzer
         // Recursively handle the messages.
         private void processMessage(byte[] array, int bytesReceived)
         {
+            bytesPending = 0;
             // Check for header
             if (array[0] != '|') return;
+            // A message that has not fully arrived is kept at the start of a new receive buffer
+            // until the next read completes it; the old buffer may still be parsed by the scope.
+            int messageLength = getMessageLength(array, bytesReceived);
+            if (bytesReceived < messageLength)
+            {
+                receiveBuffer = new byte[TCP_MAX_SIZE_BYTES];
+                Array.Copy(array, 0, receiveBuffer, 0, bytesReceived);
+                bytesPending = bytesReceived;
+                return;
+            }
             // Check for tail
-            if (array[bytesReceived - 1] != '|') return;
+            if (array[messageLength - 1] != '|') return;
 
             if (array[1] == (byte)'V')
             {
@@ -455,13 +472,13 @@ namespace HighSpeedDataAnalyzer
                 return;
             }
 
-            // Steps over the trailing '|' of the message just parsed, so messagePosition now
+            // Steps past the trailing '|' of the message just parsed, so messagePosition now
             // points at the next message if several arrived in one Receive call.
-            messagePosition++;
+            messagePosition = messageLength;
 
             // Several messages may share one receive buffer; the remainder is copied and parsed
-            // again. Each level of recursion handles one message, and a tail that does not end in
-            // '|' is silently dropped by the checks at the top.
+            // again. Each level of recursion handles one message; a message whose tail is not '|'
+            // is silently dropped by the checks at the top, and an incomplete one is kept.
             if(bytesReceived > messagePosition)
             {
                 int remainBytes = bytesReceived - messagePosition;
@@ -471,6 +488,24 @@ namespace HighSpeedDataAnalyzer
             }
         }
 
+        /// <summary>
+        /// The whole length of the message at the start of array: V is the 63-byte block, F the
+        /// full analysis message plus an index and 1440 samples per shared channel, and T gives
+        /// its word count after the block. int.MaxValue while too few bytes have arrived to tell.
+        /// </summary>
+        private int getMessageLength(byte[] array, int bytesReceived)
+        {
+            if (bytesReceived < 2)
+                return int.MaxValue;
+            if (array[1] == (byte)'V')
+                return TCP_VSE_MESSAGE_SIZE_BYTES;
+            if (array[1] == (byte)'F')
+                return TCP_FULL_SIZE_BYTES + numberOfSharedAnalogCh * 4 * (PRESSURE_ARRAY_SIZE + 1);
+            if (array[1] == (byte)'T')
+                return bytesReceived < TCP_VSE_MESSAGE_SIZE_BYTES + 3 ? int.MaxValue : TCP_VSE_MESSAGE_SIZE_BYTES + 4 + 4 * (int)BitConverter.ToUInt32(array, TCP_VSE_MESSAGE_SIZE_BYTES - 1);
+            return bytesReceived;
+        }
+
         private void processVersionStateErrorMessage(byte[] array)
         {
             vseMessage = extractVseMessage(array);
@@ -478,9 +513,8 @@ namespace HighSpeedDataAnalyzer
 
         private VseMessage extractVseMessage(byte[] array)
         {
-            // Only the array length is checked, not bytesReceived, so a short message in a large
-            // buffer passes this test. For a recursive call the array is exactly the remaining
-            // bytes.
+            // processMessage passes a message on only once all of its bytes have arrived, so the
+            // array length suffices here.
             if (array.Length < TCP_VSE_MESSAGE_SIZE_BYTES)
                 throw new MessageProcessingException(DATA_PROCESSING_ERROR, DATA_PROCESSING_ERROR_ID8);
 
@@ -586,15 +620,18 @@ namespace HighSpeedDataAnalyzer
             if (isWaitingForNewARcycle && firingOrder == 0 || isWaitingForNewARcycle == false)
             {
                 isWaitingForNewARcycle = false; // Once the new cycle is found, there is no need to check this again until new cycle comes
-                analysisResultArray[numOfAnalysisResultBuffer++] = ar;
+                lock (analysisResultArray)
+                {
+                    analysisResultArray[numOfAnalysisResultBuffer++] = ar;
 
-                // Wraps to index 0 when full, overwriting the oldest entries. The count then
-                // restarts, so a reader gets only the entries written since the wrap.
-                if (numOfAnalysisResultBuffer >= MAX_NUMBER_OF_CYCLES)
-                    numOfAnalysisResultBuffer = 0;
+                    // Wraps to index 0 when full, overwriting the oldest entries. The count then
+                    // restarts, so a reader gets only the entries written since the wrap.
+                    if (numOfAnalysisResultBuffer >= MAX_NUMBER_OF_CYCLES)
+                        numOfAnalysisResultBuffer = 0;
 
-                if (numOfAnalysisResultBuffer >= (actualNumOfCylinders - 1))
-                    isAnalysisResultAvailable = true;
+                    if (numOfAnalysisResultBuffer >= actualNumOfCylinders)
+                        isAnalysisResultAvailable = true;
+                }
             }
 
             // Pressure and heat release data
@@ -740,7 +777,7 @@ namespace HighSpeedDataAnalyzer
                         // numberOfCyclesToRecord is capped at MAX_NUMBER_OF_CYCLES in
                         // startRecording, so the index stays within cycleDataArray. Slots are
                         // reused between recordings rather than reallocated.
-                        if (numCyclesRecorded == numberOfCyclesToRecord)
+                        if (numCyclesRecorded >= numberOfCyclesToRecord)
                         {
                             isRecording = false;
                             recordingDoneCallback();
@@ -777,9 +814,9 @@ namespace HighSpeedDataAnalyzer
         public void processCalChanges(CalItem calItem)
         {
             // The single-item command starts with "||,", then index, value and name, each followed
-            // by a comma. value.ToString() follows the current culture.
+            // by a comma. The value is written with a decimal point whatever the culture.
             string[] temp = {"||,", calItem.calIndex.ToString(), ",", 
-                             calItem.value.ToString(), ",", calItem.name, ","};
+                             calItem.value.ToString(CultureInfo.InvariantCulture), ",", calItem.name, ","};
             byte[] byteData = Encoding.ASCII.GetBytes(String.Join("", temp));
             int retValue = clientSocket.Send(byteData);
             if(retValue <= 0)
@@ -797,7 +834,7 @@ namespace HighSpeedDataAnalyzer
             foreach (CalItem calItem in calItems)
             {
                 string[] temp = {calItem.calIndex.ToString(), ",",
-                                calItem.value.ToString(), ",", calItem.name, ","};
+                                calItem.value.ToString(CultureInfo.InvariantCulture), ",", calItem.name, ","};
                 byte[] byteData = Encoding.ASCII.GetBytes(String.Join("", temp));
                 flatList = flatList.Concat(byteData).ToArray();
             }
@@ -823,8 +860,8 @@ namespace HighSpeedDataAnalyzer
             {
                 string[] temp = {calItem.calIndex.ToString(), ",", calItem.name, ",", calItem.sensorType, ",",
                                 calItem.assignedFO.ToString(), ",",
-                                calItem.value.ToString(), ",",
-                                calItem.offset.ToString(), ","};
+                                calItem.value.ToString(CultureInfo.InvariantCulture), ",",
+                                calItem.offset.ToString(CultureInfo.InvariantCulture), ","};
                 byte[] byteData = Encoding.ASCII.GetBytes(String.Join("", temp));
                 flatList = flatList.Concat(byteData).ToArray();
             }
@@ -1002,19 +1039,23 @@ namespace HighSpeedDataAnalyzer
         public AnalysisResult[] GetAnalysisResultBuffer()
         {
             // Returns a copy of the entries written since the last call, then restarts the buffer
-            // at index 0 and waits for the next firing order 0.
-            AnalysisResult[] returnArray = new AnalysisResult[numOfAnalysisResultBuffer];
+            // at index 0 and waits for the next firing order 0. The read thread stores no entry
+            // meanwhile.
+            lock (analysisResultArray)
+            {
+                AnalysisResult[] returnArray = new AnalysisResult[numOfAnalysisResultBuffer];
 
-            for (int iBuf = 0; iBuf < numOfAnalysisResultBuffer; iBuf++)
-                returnArray[iBuf] = analysisResultArray[iBuf];
+                for (int iBuf = 0; iBuf < numOfAnalysisResultBuffer; iBuf++)
+                    returnArray[iBuf] = analysisResultArray[iBuf];
 
-            isAnalysisResultAvailable = false;
-            isWaitingForNewARcycle = true; // Instead of calling 'updateAnalysisResult()'
+                isAnalysisResultAvailable = false;
+                isWaitingForNewARcycle = true; // Instead of calling 'updateAnalysisResult()'
 
-            // Flush out the buffer
-            numOfAnalysisResultBuffer = 0;
+                // Flush out the buffer
+                numOfAnalysisResultBuffer = 0;
 
-            return returnArray;
+                return returnArray;
+            }
         }
 
         public bool IsAnalysisResultAvailable

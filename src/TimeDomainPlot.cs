@@ -1,6 +1,7 @@
 using ScottPlot;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Windows.Forms;
 
@@ -154,43 +155,48 @@ namespace HighSpeedDataAnalyzer
         {
             // The dialog opens on the analog plot's current axes in the order xMin, xMax, yMin,
             // yMax, whichever plot was clicked.
+            // The numbers are written and read with a decimal point and no group separators, so
+            // that the comma only separates the four fields.
             var axis = new PlotAxisLimits(0, analogChannelPlot.plt.Axis());
-            var message = axis.limits[0].ToString("N0") + ",";
-            message += axis.limits[1].ToString("N2") + ",";
-            message += axis.limits[2].ToString("N2") + ",";
-            message += axis.limits[3].ToString("N2");
+            var message = axis.limits[0].ToString("F0", CultureInfo.InvariantCulture) + ",";
+            message += axis.limits[1].ToString("F2", CultureInfo.InvariantCulture) + ",";
+            message += axis.limits[2].ToString("F2", CultureInfo.InvariantCulture) + ",";
+            message += axis.limits[3].ToString("F2", CultureInfo.InvariantCulture);
 
-            DataLinePlot.ShowInputDialog(ref message);
+            if (DataLinePlot.ShowInputDialog(ref message) != DialogResult.OK)
+            {
+                return;
+            }
 
-            // Anything other than exactly four comma-separated values leaves the axes as they are.
+            // Anything other than exactly four comma-separated numbers leaves the axes as they are.
             string[] texts = message.Split(',');
 
-            if (4 != texts.Length)
+            if (4 != texts.Length || !texts.All(text => double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out _)))
             {
                 return;
             }
 
             // Each range is forced to include zero: a positive lower limit becomes -0.1 and a
             // negative upper limit becomes 0.1.
-            double tempXMin = Convert.ToDouble(texts[0]);
+            double tempXMin = Convert.ToDouble(texts[0], CultureInfo.InvariantCulture);
             if (tempXMin > 0)
             {
                 tempXMin = -0.1;
             }
 
-            double tempXMax = Convert.ToDouble(texts[1]);
+            double tempXMax = Convert.ToDouble(texts[1], CultureInfo.InvariantCulture);
             if (tempXMax < 0)
             {
                 tempXMax = 0.1;
             }
 
-            double tempYMin = Convert.ToDouble(texts[2]);
+            double tempYMin = Convert.ToDouble(texts[2], CultureInfo.InvariantCulture);
             if (tempYMin > 0)
             {
                 tempYMin = -0.1;
             }
 
-            double tempYMax = Convert.ToDouble(texts[3]);
+            double tempYMax = Convert.ToDouble(texts[3], CultureInfo.InvariantCulture);
             if (tempYMax < 0)
             {
                 tempYMax = 0.1;
@@ -285,6 +291,10 @@ namespace HighSpeedDataAnalyzer
 
         public void UpdateEntireGraph(TimeDomainData timeDomainData)
         {
+            // Assumes 50000 samples per second: 10000 points give 0.2 s. XMax is set before
+            // either plot is rescaled to it.
+            XMax = timeDomainData.time.Length / 50000.0;
+
             analogChannelPlot.Invoke(new Action(() =>
             {
                 // Saves the user's zoom before Clear, and it is put back after plotting; it is
@@ -319,8 +329,6 @@ namespace HighSpeedDataAnalyzer
                 digitalChannelPlot.plt.Clear();
 
                 int numPtsAvailable = timeDomainData.time.Length;
-                // Assumes 50000 samples per second: 10000 points give 0.2 s.
-                XMax = numPtsAvailable / 50000.0;
 
                 double[][] digitalChannelReading = new double[2][];
                 for (int i = 0; i < 2; i++)
@@ -371,10 +379,11 @@ namespace HighSpeedDataAnalyzer
                 var userViewCoords = analogChannelPlot.plt.Axis();
                 analogChannelPlot.plt.Clear();
 
-                // All eight channels are drawn whatever the menu selection.
+                // Only the channels selected in the menu are drawn.
                 for (int i = 0; i < 8; i++)
                 {
-                    analogChannelPlot.plt.PlotScatter(
+                    if (lineSelectionList[i])
+                        analogChannelPlot.plt.PlotScatter(
                             timeDomainData.time.Take(numPointsAvailable).ToArray(), timeDomainData.analogChannels[i].Take(numPointsAvailable).ToArray(),
                             lineWidth: LINE_WIDTH, markerSize: 5, label: lineString[i], markerShape: markerShape);
                 }

@@ -11,6 +11,7 @@ namespace HighSpeedDataAnalyzer
     using System.Data;
     using System.Diagnostics;
     using System.Drawing;
+    using System.Globalization;
     using System.IO;
     using System.Linq;
     using System.Media;
@@ -1118,9 +1119,9 @@ namespace HighSpeedDataAnalyzer
                                             double[] pressureArrayForVVA = new double[1440];
                                             // Rotates the 1440-sample cycle by half so the valve
                                             // plot can be drawn against an axis centred on zero
-                                            // (-360..360 deg). Source samples 719..1438 fill the
+                                            // (-360..360 deg). Source samples 720..1439 fill the
                                             // first half and 0..719 fill the second half.
-                                            Array.Copy(cylinder.pressureArray, 719, pressureArrayForVVA, 0, 720);
+                                            Array.Copy(cylinder.pressureArray, 720, pressureArrayForVVA, 0, 720);
                                             Array.Copy(cylinder.pressureArray, 0, pressureArrayForVVA, 720, 720);
                                             // Pressure is divided by 5 so that it fits on the same
                                             // axis as valve lift in mm, whose restored scale is
@@ -1684,6 +1685,7 @@ namespace HighSpeedDataAnalyzer
             }
             catch (Exception)
             {
+                UpdateStatusListBox("Failed to send calibration change.");
             }
             this.calGridView.Invoke((Action)(() =>
             {
@@ -2460,7 +2462,9 @@ namespace HighSpeedDataAnalyzer
             if (e.KeyCode == Keys.Enter)
             {
                 e.SuppressKeyPress = true;
-                cycleInputNum = Convert.ToInt32(averageCycleInput.Text);
+                // Text that is not a whole number leaves the averaging as it is.
+                if (!int.TryParse(averageCycleInput.Text, out cycleInputNum))
+                    return;
                 int maxCycleSize = tcpClient.getMaxAveCycleSize();
 
                 // make sure it's inside limit.
@@ -2610,7 +2614,10 @@ namespace HighSpeedDataAnalyzer
             {
                 e.SuppressKeyPress = true;
 
-                double value = double.Parse(triggerLevelInput.inputTextBox.Text);
+                // Text that is not a number, such as an empty box or a lone minus sign, leaves the
+                // trigger level as it is.
+                if (!double.TryParse(triggerLevelInput.inputTextBox.Text, out double value))
+                    return;
                 double upperLimit = 10;
                 double lowerLimit = -10;
 
@@ -2838,7 +2845,7 @@ namespace HighSpeedDataAnalyzer
                                 engineCalItems.Add(new CalItem(
                                     engineRow++,
                                     comps[1],
-                                    Convert.ToDouble(comps[2])));
+                                    Convert.ToDouble(comps[2], CultureInfo.InvariantCulture)));
                             }
                             else if (comps[0] == "Channel Setting")
                             {
@@ -2848,8 +2855,8 @@ namespace HighSpeedDataAnalyzer
                                     comps[1],
                                     comps[2],
                                     Convert.ToInt32(comps[3]),
-                                    Convert.ToDouble(comps[4]),
-                                    Convert.ToDouble(comps[5])));
+                                    Convert.ToDouble(comps[4], CultureInfo.InvariantCulture),
+                                    Convert.ToDouble(comps[5], CultureInfo.InvariantCulture)));
                             }
                             else if (comps[0] == "Comment")
                             {
@@ -2988,6 +2995,11 @@ namespace HighSpeedDataAnalyzer
                     string name = channelList[index];
                     string sensorType = (string)row.Cells[1].Value;
                     int foAssignCodeIndex = Utility.foAssignList.IndexOf((string)row.Cells[2].Value);
+                    if (foAssignCodeIndex < 0 || row.Cells[3].Value == null || row.Cells[4].Value == null)
+                    {
+                        UpdateStatusListBox("Each channel needs an assignment, a gain and an offset.");
+                        return;
+                    }
                     double gainFactor = Convert.ToDouble(row.Cells[3].Value.ToString());
                     double offsetFactor = Convert.ToDouble(row.Cells[4].Value.ToString());
                     int sensorTypeIndex = sensorTypeList.IndexOf(sensorType);

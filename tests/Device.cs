@@ -111,12 +111,13 @@ namespace ECHO.Tests
         public readonly List<int> StatusCodes = new List<int>();
         public bool Connected = true;
         public int CalibrationsArrived;
+        public IList<CalItem> Calibrations, Channels;
         private readonly Socket device;
 
         public ScriptedDevice()
         {
             Client = new HighSpeedDataAnalyzer.TcpClient(connected => Connected = connected, (status, code) => StatusCodes.Add(code),
-                (calItems, channelItems) => CalibrationsArrived++, () => { }, data => { });
+                (calItems, channelItems) => { Calibrations = calItems; Channels = channelItems; CalibrationsArrived++; }, () => { }, data => { });
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             var socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
@@ -133,6 +134,16 @@ namespace ECHO.Tests
         {
             device.Send(messages.SelectMany(message => message).ToArray());
             Thread.Sleep(50);
+        }
+
+        /// <summary>
+        /// What the client has sent to the device since the last call.
+        /// </summary>
+        public string Received()
+        {
+            Thread.Sleep(100);
+            var buffer = new byte[4096];
+            return Encoding.ASCII.GetString(buffer, 0, device.Receive(buffer));
         }
 
         public void Dispose()

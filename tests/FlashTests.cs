@@ -46,9 +46,20 @@ namespace ECHO.Tests
         }
 
         [Fact]
-        public void RestartApplicationReachesTheDevice()
+        public void RestartApplicationReachesOnlyTheHostWhoseKeyWasFirstSeen()
         {
             Assert.Equal("re-start service sent", new Flash().restartApplication());
+            string knownHostFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "ECHO", "hsda.local.hostkey");
+            string hostKey = File.ReadAllText(knownHostFile);
+            File.WriteAllText(knownHostFile, Convert.ToBase64String(new byte[] { 1, 2, 3 }));
+            try
+            {
+                Assert.Equal("Connection failed", new Flash().restartApplication());
+            }
+            finally
+            {
+                File.WriteAllText(knownHostFile, hostKey);
+            }
         }
     }
 }

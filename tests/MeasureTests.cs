@@ -74,6 +74,24 @@ namespace ECHO.Tests
         }
 
         [Fact]
+        public void AveragedCyclesAndTriggerLevelBoxesLeaveTheirSettingOnTextThatIsNoNumber()
+        {
+            Action<string> pressEnter = handler => Ui.Run(() => typeof(EchoForm).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(form, new object[] { null, new KeyEventArgs(Keys.Enter) }));
+            HighSpeedDataAnalyzer.TcpClient client = Ui.Get<HighSpeedDataAnalyzer.TcpClient>(form, "tcpClient");
+            Ui.Run(() => Ui.Get<TextBox>(form, "averageCycleInput").Text = "2.5");
+            pressEnter("AverageCycleChanged_EventHandler");
+            Assert.Equal(1u, Ui.Get<uint>(client, "numCyclesAveragedRequired"));
+            Ui.Run(() => Ui.Get<TextBox>(form, "averageCycleInput").Text = "5");
+            pressEnter("AverageCycleChanged_EventHandler");
+            Assert.Equal(5u, Ui.Get<uint>(client, "numCyclesAveragedRequired"));
+
+            Ui.Run(() => Ui.Get<LabelAndTextBox>(form, "triggerLevelInput").inputTextBox.Text = "-");
+            pressEnter("TriggerLevelChanged_EventHandler");
+            Assert.Equal(Oscilloscope.DEFAULT_LEVEL, Ui.Get<double>(Ui.Get<Oscilloscope>(client, "scope"), "triggerLevel"));
+        }
+
+        [Fact]
         public void CrankPlotsKeepTheirXAxesInStep()
         {
             Run();

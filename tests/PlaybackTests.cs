@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using HighSpeedDataAnalyzer;
 using Xunit;
@@ -66,14 +67,23 @@ namespace ECHO.Tests
                 }
                 cycles[cycle].addSharedAnalog(new[] { Enumerable.Repeat(2.5 + cycle, 1440).ToArray() }, 1);
             }
-            new CsvDataLogger().logData(file, "test.csv", cycles, 3, 4, new List<string> { "Manifold Pressure CH5" });
-            Load();
+            // A comma culture changes neither the file nor what is read back from it.
+            using (Ui.Culture("de-DE"))
+            {
+                new CsvDataLogger().logData(file, "test.csv", cycles, 3, 4, new List<string> { "Manifold Pressure CH5" });
+                Load();
+            }
 
             Assert.Equal("Crank Domain File", FileInfo["File Type"]);
             Assert.Equal("3 (cycle)", FileInfo["Total Duration"]);
             Seek(2);
             DataGridView results = Ui.Get<DataGridView>(playback, "crankDomainDataGridView");
             Assert.Equal(4, Ui.Run(() => results.Rows.Count));
+            // The rebuilt grid keeps its results read-only and formatted, and a click on the
+            // check column's header selects nothing.
+            Assert.True(Ui.Run(() => results.Columns[6].ReadOnly && results.Columns[6].DefaultCellStyle.Format == "N3"));
+            Ui.Run(() => typeof(CrankDomainDGV).GetMethod("CellValueChanged_EventHandler", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(results, new object[] { results, new DataGridViewCellEventArgs(0, -1) }));
             Assert.Equal(73.0, Ui.Run(() => results.Rows[3].Cells[6].Value));
             Assert.Equal(23.0, Ui.Run(() => results.Rows[3].Cells[2].Value));
             CylinderData replayed = Ui.Get<CycleData[]>(playback, "cycleDataArray")[2].getCylinders()[3];

@@ -89,6 +89,8 @@ namespace ECHO.Tests
         {
             Ui.Click(form, "ButtonSetup_ClickEventHandler");
             Assert.True(Ui.Run(() => Grid("engineConfigGridView").Rows.Cast<DataGridViewRow>().All(row => row.Cells[1].Value is double)));
+            Answered("Yes", "ButtonUpdateChannelConfig_ClickEventHandler");
+            Ui.AssertStatus(form, "Each channel needs an assignment, a gain and an offset.");
             Run();
             Ui.Run(() => Grid("engineConfigGridView").Rows[0].Cells[1].Value = 12.0);
             Answered("Yes", "ButtonUpdateEngineConfig_ClickEventHandler");

@@ -1,5 +1,8 @@
+using System;
 using System.Data;
 using System.Linq;
+using System.Text;
+using System.Threading;
 using HighSpeedDataAnalyzer;
 using Xunit;
 
@@ -68,15 +71,61 @@ namespace ECHO.Tests
                 Assert.Equal(402, device.StatusCodes.Single());
                 Assert.Equal(0, device.CalibrationsArrived);
             }
+        }
 
+        [Fact]
+        public void CrankAngleResultsArriveWholeAcrossReadsAndOnlyForWholeCycles()
+        {
             using (var device = new ScriptedDevice())
             {
                 device.Send(ScriptedDevice.StaticMessage());
-                byte[] shortCrankAngleMessage = ScriptedDevice.FMessage(0, 50).Take(2000).Concat(new[] { (byte)'|' }).ToArray();
-                device.Send(ScriptedDevice.VMessage(new uint[7], new double[3]), shortCrankAngleMessage);
-                Assert.True(Ui.WaitFor(() => !device.Connected));
-                Assert.Equal(1, device.CalibrationsArrived);
-                Assert.Equal(409, device.StatusCodes.Single());
+                byte[] first = ScriptedDevice.FMessage(0, 50), second = ScriptedDevice.FMessage(1, 51);
+                device.Send(first.Take(20000).ToArray());
+                device.Send(first.Skip(20000).ToArray(), second.Take(100).ToArray());
+                device.Send(second.Skip(100).ToArray(), ScriptedDevice.FMessage(2, 52));
+                Thread.Sleep(200);
+                Assert.False(device.Client.IsAnalysisResultAvailable);
+
+                device.Send(ScriptedDevice.FMessage(3, 53));
+                Assert.True(Ui.WaitFor(() => device.Client.IsAnalysisResultAvailable));
+                Assert.Equal(new double[] { 50, 51, 52, 53 }, device.Client.GetAnalysisResultBuffer().Select(result => Math.Round(result.maxPressure, 3)));
+                Assert.True(device.Connected);
+            }
+        }
+
+        [Fact]
+        public void DecimalValuesCrossTheLinkWithPointsUnderACommaCulture()
+        {
+            using (Ui.Culture("de-DE"))
+            using (var device = new ScriptedDevice())
+            {
+                device.Send(Encoding.ASCII.GetBytes("||High Speed Data Analyzer|SN-TEST|<1,Engine Bore (mm),85.4>|<0,CH1,Cylinder Pressure,0,20.5,0.25>|"));
+                Assert.True(Ui.WaitFor(() => device.CalibrationsArrived == 1));
+                Assert.Equal(85.4, device.Calibrations[0].value);
+                Assert.Equal(new[] { 20.5, 0.25 }, new[] { device.Channels[0].value, device.Channels[0].offset });
+
+                device.Client.processCalChanges(new CalItem(1, "Engine Bore (mm)", 85.4));
+                Assert.Equal("||,1,85.4,Engine Bore (mm),", device.Received());
+                device.Client.processEngineCalChanges(new[] { new CalItem(2, "Engine Stroke (mm)", 96.5) });
+                Assert.Equal("|E,2,96.5,Engine Stroke (mm),", device.Received());
+                device.Client.processChannelCalChanges(new[] { new CalItem(0, "CH1", "Cylinder Pressure", 0, 20.5, 0.25) });
+                Assert.Equal("|C,0,CH1,Cylinder Pressure,0,20.5,0.25,", device.Received());
+            }
+        }
+
+        [Fact]
+        public void AScopeMessageThatFailsToParseIsDropped()
+        {
+            var scope = new Oscilloscope(data => { });
+            try
+            {
+                // The word count announces two samples, but only the first one follows.
+                scope.ProcessNewTimeDomainMessage(BitConverter.GetBytes(20u).Concat(new byte[40]).ToArray(), 0);
+                Assert.True(Ui.WaitFor(() => !Ui.Get<bool>(scope, "isRawDataAvalible"), 3000));
+            }
+            finally
+            {
+                scope.isScopeAlive = false;
             }
         }
     }

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -61,6 +62,28 @@ namespace ECHO.Tests
         /// </summary>
         public static void Click(object target, string handler) => Run(() =>
             target.GetType().GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, new object[] { null, EventArgs.Empty }));
+
+        /// <summary>
+        /// Puts the test thread, the UI thread and the threads started later under the culture
+        /// named, until disposed.
+        /// </summary>
+        public static IDisposable Culture(string name) => new CultureScope(CultureInfo.GetCultureInfo(name));
+
+        private sealed class CultureScope : IDisposable
+        {
+            private readonly CultureInfo before = CultureInfo.CurrentCulture;
+
+            public CultureScope(CultureInfo culture) => Use(culture, culture);
+
+            public void Dispose() => Use(before, null);
+
+            private static void Use(CultureInfo culture, CultureInfo forNewThreads)
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+                Run(() => Thread.CurrentThread.CurrentCulture = culture);
+                CultureInfo.DefaultThreadCurrentCulture = forNewThreads;
+            }
+        }
 
         public static bool WaitFor(Func<bool> condition, int milliseconds = 15000)
         {
