@@ -107,7 +107,7 @@ namespace HighSpeedDataAnalyzer
         /// <param name="isChecked">Whether or not the control is checked</param>
         private void CreateCheckBox(CheckBox checkBox, GroupBox groupBox, int xLoc, int yLoc, string text, bool isChecked)
         {
-            checkBox.Parent = (Control)groupBox;
+            checkBox.Parent = groupBox;
             checkBox.Height = 2 * MARGIN;
             checkBox.Width = 10 * MARGIN;
             checkBox.Location = new Point(xLoc, yLoc);

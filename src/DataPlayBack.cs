@@ -561,7 +561,7 @@ namespace HighSpeedDataAnalyzer
                     // The trackbar value is mapped to a cycle index. When the value is at Maximum
                     // the result equals the cycle count, so the clamp below maps it to the last
                     // cycle.
-                    int newCurrentPosition = (int)((double)trackbarCurrentPosition.Value / (double)trackbarCurrentPosition.Maximum * totalDuration);
+                    int newCurrentPosition = (int)((double)trackbarCurrentPosition.Value / trackbarCurrentPosition.Maximum * totalDuration);
                     if (newCurrentPosition >= totalDuration)
                     {
                         newCurrentPosition = (int)totalDuration - 1;
@@ -595,15 +595,15 @@ namespace HighSpeedDataAnalyzer
                 {
                     // The trackbar value is mapped to seconds. For example, a value of 500 out of
                     // 1000 over 2.0 s gives 1.0 s.
-                    double newTimePos = ((double)trackbarCurrentPosition.Value / (double)trackbarCurrentPosition.Maximum * totalDuration);
+                    double newTimePos = ((double)trackbarCurrentPosition.Value / trackbarCurrentPosition.Maximum * totalDuration);
                     if (newTimePos >= totalDuration)
                     {
                         // At the end position the time is pulled back slightly, so the display
                         // does not ask for a time equal to the total duration.
                         newTimePos -= 0.000020;
                     }
-                    timeDomainDataGridView.UpdateFirstRowContent((double)newTimePos, timeDomainData);
-                    timeDomainPlot.UpdatePartialPlotContent((double)newTimePos, timeDomainData);
+                    timeDomainDataGridView.UpdateFirstRowContent(newTimePos, timeDomainData);
+                    timeDomainPlot.UpdatePartialPlotContent(newTimePos, timeDomainData);
                     playback_datasSet.Tables[FILE_INFO_TABLE_ID].Rows[0][FILE_INFO_TABLE_COL4] = newTimePos;
                 }
             }

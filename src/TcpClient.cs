@@ -530,25 +530,25 @@ namespace HighSpeedDataAnalyzer
             vse.lastFaultCode = (VseMessage.HsdaFaultCode)BitConverter.ToUInt32(array, messagePosition);
             messagePosition = messagePosition + 4;
 
-            vse.numberOfSyncAttempts = (uint)BitConverter.ToUInt32(array, messagePosition);
+            vse.numberOfSyncAttempts = BitConverter.ToUInt32(array, messagePosition);
             messagePosition = messagePosition + 4;
 
-            vse.numberOfSyncFailures = (uint)BitConverter.ToUInt32(array, messagePosition);
+            vse.numberOfSyncFailures = BitConverter.ToUInt32(array, messagePosition);
             messagePosition = messagePosition + 4;
 
-            vse.numberOfCanSent = (uint)BitConverter.ToUInt32(array, messagePosition);
+            vse.numberOfCanSent = BitConverter.ToUInt32(array, messagePosition);
             messagePosition = messagePosition + 4;
 
-            vse.numberOfCanFailed = (uint)BitConverter.ToUInt32(array, messagePosition);
+            vse.numberOfCanFailed = BitConverter.ToUInt32(array, messagePosition);
             messagePosition = messagePosition + 4;
 
-            vse.engineRPM = scaleData((uint)BitConverter.ToUInt32(array, messagePosition));
+            vse.engineRPM = scaleData(BitConverter.ToUInt32(array, messagePosition));
             messagePosition = messagePosition + 4;
 
-            vse.realtimeAnalysisTime = scaleData((uint)BitConverter.ToUInt32(array, messagePosition));
+            vse.realtimeAnalysisTime = scaleData(BitConverter.ToUInt32(array, messagePosition));
             messagePosition = messagePosition + 4;
 
-            vse.postAnalysisTime = scaleData((uint)BitConverter.ToUInt32(array, messagePosition));
+            vse.postAnalysisTime = scaleData(BitConverter.ToUInt32(array, messagePosition));
             messagePosition = messagePosition + 4;
             // The V, T and F messages all carry this 63-byte block: 2 header bytes, ten dwords (40
             // bytes) and 20 reserved bytes, with the trailing '|' at index 62. Changing this skip
@@ -572,7 +572,7 @@ namespace HighSpeedDataAnalyzer
             if (array.Length < TCP_FULL_SIZE_BYTES)
                 throw new MessageProcessingException(DATA_PROCESSING_ERROR, DATA_PROCESSING_ERROR_ID9);
             vseMessage = extractVseMessage(array);
-            uint firingOrder = (uint)BitConverter.ToUInt32(array, messagePosition);
+            uint firingOrder = BitConverter.ToUInt32(array, messagePosition);
             messagePosition = messagePosition + 4;
 
             // TCP packet might arrive out of order. We don't want those out-of-order cylinders
@@ -583,35 +583,35 @@ namespace HighSpeedDataAnalyzer
 
             AnalysisResult ar = new AnalysisResult();
             ar.firingOrder = firingOrder;
-            ar.engineSpeed = scaleData((uint)BitConverter.ToUInt32(array, messagePosition));
+            ar.engineSpeed = scaleData(BitConverter.ToUInt32(array, messagePosition));
             messagePosition = messagePosition + 4;
-            ar.pressureManifold = scaleData((uint)BitConverter.ToUInt32(array, messagePosition));
+            ar.pressureManifold = scaleData(BitConverter.ToUInt32(array, messagePosition));
             messagePosition = messagePosition + 4;
-            ar.pressureShift = scaleData((uint)BitConverter.ToUInt32(array, messagePosition));
+            ar.pressureShift = scaleData(BitConverter.ToUInt32(array, messagePosition));
             messagePosition = messagePosition + 4;
-            ar.maxPressure = scaleData((uint)BitConverter.ToUInt32(array, messagePosition));
+            ar.maxPressure = scaleData(BitConverter.ToUInt32(array, messagePosition));
             messagePosition = messagePosition + 4;
-            ar.maxPressureAngle = scaleData((uint)BitConverter.ToUInt32(array, messagePosition));
+            ar.maxPressureAngle = scaleData(BitConverter.ToUInt32(array, messagePosition));
             messagePosition = messagePosition + 4;
-            ar.maxPressureRiseRate = scaleData((uint)BitConverter.ToUInt32(array, messagePosition));
+            ar.maxPressureRiseRate = scaleData(BitConverter.ToUInt32(array, messagePosition));
             messagePosition = messagePosition + 4;
-            ar.heatRelease50 = scaleData((uint)BitConverter.ToUInt32(array, messagePosition));
+            ar.heatRelease50 = scaleData(BitConverter.ToUInt32(array, messagePosition));
             messagePosition = messagePosition + 4;
-            ar.crankAngle50 = scaleData((uint)BitConverter.ToUInt32(array, messagePosition));
+            ar.crankAngle50 = scaleData(BitConverter.ToUInt32(array, messagePosition));
             messagePosition = messagePosition + 4;
-            ar.grossImep = scaleData((uint)BitConverter.ToUInt32(array, messagePosition));
+            ar.grossImep = scaleData(BitConverter.ToUInt32(array, messagePosition));
             messagePosition = messagePosition + 4;
-            ar.netImep = scaleData((uint)BitConverter.ToUInt32(array, messagePosition));
+            ar.netImep = scaleData(BitConverter.ToUInt32(array, messagePosition));
             messagePosition = messagePosition + 4;
-            ar.pumpingLoss = scaleData((uint)BitConverter.ToUInt32(array, messagePosition));
+            ar.pumpingLoss = scaleData(BitConverter.ToUInt32(array, messagePosition));
             messagePosition = messagePosition + 4;
-            ar.intakeValveDuration = scaleData((uint)BitConverter.ToUInt32(array, messagePosition));
+            ar.intakeValveDuration = scaleData(BitConverter.ToUInt32(array, messagePosition));
             messagePosition = messagePosition + 4;
-            ar.intakeValveShift = scaleData((uint)BitConverter.ToUInt32(array, messagePosition));
+            ar.intakeValveShift = scaleData(BitConverter.ToUInt32(array, messagePosition));
             messagePosition = messagePosition + 4;
-            ar.exhaustValveDuration = scaleData((uint)BitConverter.ToUInt32(array, messagePosition));
+            ar.exhaustValveDuration = scaleData(BitConverter.ToUInt32(array, messagePosition));
             messagePosition = messagePosition + 4;
-            ar.exhaustValveShift = scaleData((uint)BitConverter.ToUInt32(array, messagePosition));
+            ar.exhaustValveShift = scaleData(BitConverter.ToUInt32(array, messagePosition));
             messagePosition = messagePosition + 4;
 
             // Buffering starts only at firing order 0, so the buffer begins on a cycle boundary.
@@ -643,7 +643,7 @@ namespace HighSpeedDataAnalyzer
             for (int i = 0; i < PRESSURE_ARRAY_SIZE; i++)
             {
                 pressureAngleArray[i] = pressureAngle;
-                pressureArray[i] = scaleData((uint)BitConverter.ToUInt32(array, messagePosition));
+                pressureArray[i] = scaleData(BitConverter.ToUInt32(array, messagePosition));
                 messagePosition = messagePosition + 4;
                 pressureAngle = pressureAngle + 0.5;
             }
@@ -656,7 +656,7 @@ namespace HighSpeedDataAnalyzer
             for (int i = 0; i < HEAT_RELEASE_ARRAY_SIZE; i++)
             {
                 hrAngleArray[i] = pressureAngle;
-                hrArray[i] = scaleData((uint)BitConverter.ToUInt32(array, messagePosition));
+                hrArray[i] = scaleData(BitConverter.ToUInt32(array, messagePosition));
                 messagePosition = messagePosition + 4;
  
                 pressureAngle = pressureAngle + 0.5;
@@ -664,13 +664,13 @@ namespace HighSpeedDataAnalyzer
 
             for (int i = 0; i < HEAT_RELEASE_ARRAY_SIZE; i++)
             {
-                cumulativeHrArray[i] = scaleData((uint)BitConverter.ToUInt32(array, messagePosition));
+                cumulativeHrArray[i] = scaleData(BitConverter.ToUInt32(array, messagePosition));
                 messagePosition = messagePosition + 4;
             }
 
             for (int i = 0; i < HEAT_RELEASE_ARRAY_SIZE; i++)
             {
-                ringingArray[i] = scaleData((uint)BitConverter.ToUInt32(array, messagePosition));
+                ringingArray[i] = scaleData(BitConverter.ToUInt32(array, messagePosition));
                 messagePosition = messagePosition + 4;
             }
             ar.maxRingingIntensity = ringingArray.Max();
@@ -684,13 +684,13 @@ namespace HighSpeedDataAnalyzer
                     throw new MessageProcessingException(DATA_PROCESSING_ERROR, DATA_PROCESSING_ERROR_ID4);
                 // The channel index is scaled like every other value, so the device sends
                 // index+1000 multiplied by 1000. For example, 1000000 decodes to channel 0.
-                int channelIndex = (int)scaleData((uint)BitConverter.ToUInt32(array, messagePosition));
+                int channelIndex = (int)scaleData(BitConverter.ToUInt32(array, messagePosition));
                 messagePosition = messagePosition + 4;
                 if (channelIndex < 0 || channelIndex >= sharedAnalogDataArray.Length || sharedAnalogDataArray[channelIndex] == null)
                     throw new MessageProcessingException(DATA_PROCESSING_ERROR, DATA_PROCESSING_ERROR_ID4);
                 for (int j = 0; j < PRESSURE_ARRAY_SIZE; j++)
                 {
-                    sharedAnalogDataArray[channelIndex][j] = scaleData((uint)BitConverter.ToUInt32(array, messagePosition));
+                    sharedAnalogDataArray[channelIndex][j] = scaleData(BitConverter.ToUInt32(array, messagePosition));
                     messagePosition = messagePosition + 4;
                 }
             }
@@ -798,7 +798,7 @@ namespace HighSpeedDataAnalyzer
 
         public void startRecording(uint numberOfCyclesToRecord, bool isRecordingScope)
         {
-            this.numberOfCyclesToRecord = Math.Min((uint)MAX_NUMBER_OF_CYCLES, numberOfCyclesToRecord);
+            this.numberOfCyclesToRecord = Math.Min(MAX_NUMBER_OF_CYCLES, numberOfCyclesToRecord);
             numCyclesRecorded = 0;
             isWaitingForNewCycle = true;
             isRecording = true;

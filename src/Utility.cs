@@ -27,7 +27,7 @@ namespace HighSpeedDataAnalyzer
         /// </summary>
         public static double convertToVolts(uint value)
         {
-            return (double)value / 100000.0 - 10.0;
+            return value / 100000.0 - 10.0;
         }
         public static bool IsValidFilename(string testName)
         {

@@ -1126,7 +1126,7 @@ namespace HighSpeedDataAnalyzer
                                             // Pressure is divided by 5 so that it fits on the same
                                             // axis as valve lift in mm, whose restored scale is
                                             // -15..15.
-                                            pressureArrayForVVA = pressureArrayForVVA.Select(d => (double)d / 5.0).ToArray(); //scaled (all 200 psi)
+                                            pressureArrayForVVA = pressureArrayForVVA.Select(d => d / 5.0).ToArray(); //scaled (all 200 psi)
                                             vvaPlot.UpdateGraph(intakeProfileAngles, exhaustProfileAngles, pressureArrayForVVA, liftProfile);
                                         }
                                     }
