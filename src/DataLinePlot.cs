@@ -7,7 +7,6 @@ using System.Drawing;
 using System.Linq;
 
 using static HighSpeedDataAnalyzer.Utility;
-using static HighSpeedDataAnalyzer.CsvInfo;
 
 namespace HighSpeedDataAnalyzer
 {

@@ -53,9 +53,7 @@ namespace HighSpeedDataAnalyzer
 
         private SshCommand runCommand(string command)
         {
-            SshCommand cmd = sshClient.RunCommand(command);
-            int exitStatus = cmd.ExitStatus;
-            return cmd;
+            return sshClient.RunCommand(command);
         }
 
         public string firmwareUpdate()

@@ -55,7 +55,6 @@ namespace HighSpeedDataAnalyzer
         //Used for when data cannot be parsed into the DGV
         private void dataGridView_DataError(object sender, DataGridViewDataErrorEventArgs e)
         {
-            Exception exception = e.Exception;
         }
 
         /// <summary>

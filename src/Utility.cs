@@ -74,12 +74,11 @@ namespace HighSpeedDataAnalyzer
             return criteriaFlag;
         }
         /// <summary>
-        /// Handling this event stops the grid from showing its default error dialog; the exception
-        /// is read but nothing is done with it.
+        /// Handling this event stops the grid from showing its default error dialog; nothing is
+        /// done with the exception.
         /// </summary>
         public static void dataGridView_DataError(object sender, DataGridViewDataErrorEventArgs e)
         {
-            Exception err = e.Exception;
         }
     }
 
