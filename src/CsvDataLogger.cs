@@ -37,11 +37,11 @@ namespace HighSpeedDataAnalyzer
             csvString.Append("Time Recorded," + System.DateTime.Now.ToString(LOG_FILE_TIME_FORMAT)); csvString.Append("\n");
             // Duration assumes a fixed rate of 50,000 samples per second: 100,000 samples give 2
             // seconds.
-            csvString.Append("Total Duration (sec),"+ (data.time.Length/50000.0).ToString(CultureInfo.InvariantCulture)); csvString.Append("\n");
+            csvString.Append("Total Duration (sec),"+ (data.time.Length / Utility.SAMPLING_FREQUENCY).ToString(CultureInfo.InvariantCulture)); csvString.Append("\n");
             csvString.Append("Number of Cylinders," + numberOfCylinders.ToString()); csvString.Append("\n");
             // The channel count written here is fixed at 8 regardless of the array lengths in
             // data.
-            csvString.Append("Number of Channels," + "8"); csvString.Append("\n");
+            csvString.Append("Number of Channels," + Utility.NUMBER_OF_ANALOG_INPUTS); csvString.Append("\n");
             csvString.Append("Software Version,4.7.6"); csvString.Append("\n");
             csvString.Append("\n" + "\n");
             csvString.Append("Time (sec),");
@@ -67,7 +67,7 @@ namespace HighSpeedDataAnalyzer
             {
 
                 // Row 3 gives 3 / 50000 = 0.00006 seconds.
-                csvString.Append((i / 50000.0).ToString(CultureInfo.InvariantCulture)).Append(",");
+                csvString.Append((i / Utility.SAMPLING_FREQUENCY).ToString(CultureInfo.InvariantCulture)).Append(",");
                 for (int j = 0; j < data.analogChannels.Length; j++)
                 {
                     csvString.Append(data.analogChannels[j][i].ToString(CultureInfo.InvariantCulture)).Append(",");

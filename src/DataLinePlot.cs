@@ -344,7 +344,7 @@ Zoom Evenly          : CTRL+SHIFT+Right-click-drag
                 storedYArray[lineNum][tempRollingIndex] = yArray[i];
                 tempRollingIndex++;
                 // Wraps at 5000 regardless of arraySize, so arraySize must be at least 5000.
-                if (tempRollingIndex >= 5000)
+                if (tempRollingIndex >= MAX_NUM_OF_ROLLING_POINTS)
                 {
                     tempRollingIndex = 0;
                 }

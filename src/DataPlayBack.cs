@@ -455,12 +455,12 @@ namespace HighSpeedDataAnalyzer
                             // lines gives 1003 - 3 = 1000 samples.
                             int num_of_rows = numOfRows - NUMBER_OF_FILE_HEADER_ROWS - extraRows;
                             double[] timePointArray = new double[num_of_rows];
-                            double[][] analogOrDigitalArray = new double[8][];
-                            double[][] extraChannelArray = new double[2][];
-                            for (int i = 0; i < 8; i++)
+                            double[][] analogOrDigitalArray = new double[Utility.NUMBER_OF_ANALOG_INPUTS][];
+                            double[][] extraChannelArray = new double[Utility.NUMBER_OF_COUNTER_INPUTS][];
+                            for (int i = 0; i < Utility.NUMBER_OF_ANALOG_INPUTS; i++)
                             {
                                 analogOrDigitalArray[i] = new double[num_of_rows];
-                                if (i < 2)
+                                if (i < Utility.NUMBER_OF_COUNTER_INPUTS)
                                 {
                                     extraChannelArray[i] = new double[num_of_rows];
                                 }
@@ -471,12 +471,12 @@ namespace HighSpeedDataAnalyzer
                                 // or digital channels, and columns 9 and 10 are the two extra
                                 // channels.
                                 timePointArray[idx] = Convert.ToDouble(fileLines[idx + extraRows][COL_START_OFFSET - 1], CultureInfo.InvariantCulture);
-                                for (int i = 0; i < 8; i++)
+                                for (int i = 0; i < Utility.NUMBER_OF_ANALOG_INPUTS; i++)
                                 {
                                     analogOrDigitalArray[i][idx] = Convert.ToDouble(fileLines[idx + extraRows][i + COL_START_OFFSET], CultureInfo.InvariantCulture);
-                                    if (i < 2)
+                                    if (i < Utility.NUMBER_OF_COUNTER_INPUTS)
                                     {
-                                        extraChannelArray[i][idx] = Convert.ToDouble(fileLines[idx + extraRows][i + COL_START_OFFSET + 8], CultureInfo.InvariantCulture);
+                                        extraChannelArray[i][idx] = Convert.ToDouble(fileLines[idx + extraRows][i + COL_START_OFFSET + Utility.NUMBER_OF_ANALOG_INPUTS], CultureInfo.InvariantCulture);
                                     }
                                 }
                             }
@@ -489,7 +489,7 @@ namespace HighSpeedDataAnalyzer
                             timeDomainPlot.Visible = true;
                             // The x-axis upper limit is derived from the sample count, so 100000
                             // samples gives 2.
-                            timeDomainPlot.SetXLimits(0, timeDomainData.time.Length / 50000.0);
+                            timeDomainPlot.SetXLimits(0, timeDomainData.time.Length / Utility.SAMPLING_FREQUENCY);
                             dgvFileInfo.Columns[dgvFileInfo.ColumnCount - 1].DefaultCellStyle.Format = "N3";
                             // In time mode the trackbar is a fixed 0 to 1000 scale, so each step
                             // is 1/1000 of the total duration.

@@ -58,7 +58,7 @@ namespace HighSpeedDataAnalyzer
             {
                 // Each chart keeps 5000 cycles, the same depth as the AnalysisResultArray buffers
                 // and the wrap point in UpdatePlotContent.
-                var plt = new DataLinePlot(parent, i, 5000, "Cycles", Utility.analysisResultList[i],
+                var plt = new DataLinePlot(parent, i, Utility.MAX_NUM_OF_ROLLING_POINTS, "Cycles", Utility.analysisResultList[i],
                                             numOfCylindersToPlot, AxisChanged_EventHandler, IsFirstPlot_EventHanlder);
 
                 plotCollection.Add(plt);
@@ -219,7 +219,7 @@ namespace HighSpeedDataAnalyzer
             this.analysisResultCollection = new AnalysisResultArray[numOfLines];
             for (int i = 0; i < numOfLines; i++)
             {
-                this.analysisResultCollection[i] = new AnalysisResultArray(5000);
+                this.analysisResultCollection[i] = new AnalysisResultArray(Utility.MAX_NUM_OF_ROLLING_POINTS);
             }
             isFirstPlot = true;
         }
@@ -252,7 +252,7 @@ namespace HighSpeedDataAnalyzer
                     index += 1;
 
                     // Wraps at the 5000 buffer length so writes never go past the end.
-                    if (index >= 5000)
+                    if (index >= Utility.MAX_NUM_OF_ROLLING_POINTS)
                     {
                         index = 0;
                     }

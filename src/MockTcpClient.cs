@@ -124,9 +124,9 @@ namespace HighSpeedDataAnalyzer
             readMockData();
 
             // These buffers are allocated but never stored in any field.
-            double[] tmp = new double[1000000];
-            double[][] analoTimeDom = new double[8][];
-            double[][] counterTimeDom = new double[2][];
+            double[] tmp = new double[MAX_NUM_SAMPLES_IN_TIME_DOMAIN_BUFFER];
+            double[][] analoTimeDom = new double[NUMBER_OF_ANALOG_INPUTS][];
+            double[][] counterTimeDom = new double[NUMBER_OF_COUNTER_INPUTS][];
             for (int i = 0; i < NUMBER_OF_ANALOG_INPUTS; i++)
             {
                 analoTimeDom[i] = new double[MAX_NUM_SAMPLES_IN_TIME_DOMAIN_BUFFER];

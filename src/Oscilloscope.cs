@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using static HighSpeedDataAnalyzer.Utility;
 
 namespace HighSpeedDataAnalyzer
 {
@@ -75,7 +76,7 @@ namespace HighSpeedDataAnalyzer
             hasTriggeredSingle = false;
 
             // At 50000 samples per second the default 0.2 s gives 10000 samples per window.
-            totalSamplesRequired = (int)(totalDurationRequired * (50000)); // 50000 samples per second
+            totalSamplesRequired = (int)(totalDurationRequired * SAMPLING_FREQUENCY);
 
             // Initializing the found trigger array
             foundTriggerArray = new int[TRIGGER_INDEX_ARRAY_SIZE];
@@ -84,19 +85,19 @@ namespace HighSpeedDataAnalyzer
             hasAutoTimedOut = false;
 
             // Initializing TimeDomainStatsArray
-            timeDomainStatsArray = new TimeDomainStatsArray(8);
+            timeDomainStatsArray = new TimeDomainStatsArray(NUMBER_OF_ANALOG_INPUTS);
             
             // Ten channel arrays plus the time array of 2,000,000 doubles each take about 176 MB,
             // allocated once here.
             double[] time = new double[MAX_NUM_SAMPLES_IN_TIME_DOMAIN_BUFFER];
-            double[][] analogChannels = new double[8][];
-            double[][] counterChannels = new double[2][];
+            double[][] analogChannels = new double[NUMBER_OF_ANALOG_INPUTS][];
+            double[][] counterChannels = new double[NUMBER_OF_COUNTER_INPUTS][];
 
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < NUMBER_OF_ANALOG_INPUTS; i++)
             {
                 analogChannels[i] = new double[MAX_NUM_SAMPLES_IN_TIME_DOMAIN_BUFFER];
             }
-            for (int i = 0; i < 2; i++)
+            for (int i = 0; i < NUMBER_OF_COUNTER_INPUTS; i++)
             {
                 counterChannels[i] = new double[MAX_NUM_SAMPLES_IN_TIME_DOMAIN_BUFFER];
             }
@@ -106,7 +107,7 @@ namespace HighSpeedDataAnalyzer
             lastBufferPositionDisplayed = 0;
             isRawDataAvalible = false;
             // This array is replaced by ProcessNewTimeDomainMessage before it is ever parsed.
-            rawBytes = new byte[60000];
+            rawBytes = new byte[TcpClient.TCP_MAX_SIZE_BYTES];
             tcpPosition = 0;
 
             isRecording = false;
@@ -144,7 +145,7 @@ namespace HighSpeedDataAnalyzer
                         // sample count only if the length is in 4-byte words.
                         uint messageLength = BitConverter.ToUInt32(rawBytes, tcpPosition);
                         tcpPosition += 4;
-                        int samplesInMessage = (int)(messageLength / 10);
+                        int samplesInMessage = (int)(messageLength / TOTAL_NUMBER_OF_CHANNELS);
                         int indexConvert;
 
                         // for each New Sample, parse it
@@ -168,9 +169,9 @@ namespace HighSpeedDataAnalyzer
                             }
 
                             // Continue adding the sample at the end of the buffer
-                            timeDomainData.time[curSampleNum] = curSampleNum * ((1.0) / 50000);
+                            timeDomainData.time[curSampleNum] = curSampleNum * (1.0 / SAMPLING_FREQUENCY);
 
-                            for (int j = 0; j < 8; j++) // go through each of the channels
+                            for (int j = 0; j < NUMBER_OF_ANALOG_INPUTS; j++) // go through each of the channels
                             {
                                 double curVal = Utility.convertToVolts(BitConverter.ToUInt32(rawBytes, tcpPosition));
                                 tcpPosition += 4;
@@ -215,7 +216,7 @@ namespace HighSpeedDataAnalyzer
                                     }
                                 }
                             }
-                            for (int j = 0; j < 2; j++) // go through each of the counter channels
+                            for (int j = 0; j < NUMBER_OF_COUNTER_INPUTS; j++) // go through each of the counter channels
                             {
                                 timeDomainData.counterChannels[j][curSampleNum] = BitConverter.ToUInt32(rawBytes, tcpPosition);
                                 tcpPosition += 4;
@@ -316,14 +317,14 @@ namespace HighSpeedDataAnalyzer
             // Copies one window out of the ring buffer, advances the display position and updates
             // the per-channel statistics.
             double[] time = new double[totalSamplesRequired];
-            double[][] analogChannels = new double[8][];
-            double[][] counterChannels = new double[2][];
+            double[][] analogChannels = new double[NUMBER_OF_ANALOG_INPUTS][];
+            double[][] counterChannels = new double[NUMBER_OF_COUNTER_INPUTS][];
 
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < NUMBER_OF_ANALOG_INPUTS; i++)
             {
                 analogChannels[i] = new double[totalSamplesRequired];
             }
-            for (int i = 0; i < 2; i++)
+            for (int i = 0; i < NUMBER_OF_COUNTER_INPUTS; i++)
             {
                 counterChannels[i] = new double[totalSamplesRequired];
             }
@@ -370,12 +371,12 @@ namespace HighSpeedDataAnalyzer
                     indexConvert -= MAX_NUM_SAMPLES_IN_TIME_DOMAIN_BUFFER;
                 }
                 
-                for (int j = 0; j < 8; j++)
+                for (int j = 0; j < NUMBER_OF_ANALOG_INPUTS; j++)
                 {
                     analogChannels[j][i] = timeDomainData.analogChannels[j][indexConvert];
                 }
                 
-                for (int j = 0; j < 2; j++)
+                for (int j = 0; j < NUMBER_OF_COUNTER_INPUTS; j++)
                 {
                     counterChannels[j][i] = timeDomainData.counterChannels[j][indexConvert];
                 }
@@ -391,7 +392,7 @@ namespace HighSpeedDataAnalyzer
             var result = new TimeDomainData(time, analogChannels, counterChannels);
 
             // Calculate the stats for all channels
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < NUMBER_OF_ANALOG_INPUTS; i++)
             {
                 // The middle sample is reported as the current value, which is the trigger point
                 // in triggered modes.
@@ -457,7 +458,7 @@ namespace HighSpeedDataAnalyzer
         {
             // updating the duration to display
             totalDurationRequired = duration;
-            totalSamplesRequired = (int)(totalDurationRequired * (50000));
+            totalSamplesRequired = (int)(totalDurationRequired * SAMPLING_FREQUENCY);
             ResetScope();
         }
 

@@ -75,7 +75,7 @@ class TimeDomainDGV : InfoDataGridView
         public void UpdateFirstRowContent(double currentPosition, TimeDomainData timeDomainData)
         {
             //Uses the analog data 1 row
-            double newPosition = currentPosition * 50000;
+            double newPosition = currentPosition * Utility.SAMPLING_FREQUENCY;
             DataRow row = dataSetTD.Tables[TIME_DOMAIN_TABLE_ID].Rows[0];
 
             for (int i = 1; i < 9; i++)

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Windows.Forms;
+using static HighSpeedDataAnalyzer.Utility;
 
 namespace HighSpeedDataAnalyzer
 {
@@ -62,8 +63,8 @@ namespace HighSpeedDataAnalyzer
             markerShape = (ScottPlot.MarkerShape)Enum.Parse(typeof(ScottPlot.MarkerShape), shapeList[0]);
 
 
-            lineSelectionList = new bool[8];
-            for(int i = 0; i < 8; i++ )
+            lineSelectionList = new bool[NUMBER_OF_ANALOG_INPUTS];
+            for(int i = 0; i < NUMBER_OF_ANALOG_INPUTS; i++ )
             {
                 lineSelectionList[i] = true;
             }
@@ -122,7 +123,7 @@ namespace HighSpeedDataAnalyzer
 
             if (plot == analogChannelPlot)
             {
-                for (int i = 0; i < 8; i++)
+                for (int i = 0; i < NUMBER_OF_ANALOG_INPUTS; i++)
                 {
                     var checkBox = new ToolStripMenuItem("CH" + (i + 1).ToString(), null, UpdateAnalogChannelSelection);
                     checkBox.Checked = true;
@@ -293,7 +294,7 @@ namespace HighSpeedDataAnalyzer
         {
             // Assumes 50000 samples per second: 10000 points give 0.2 s. XMax is set before
             // either plot is rescaled to it.
-            XMax = timeDomainData.time.Length / 50000.0;
+            XMax = timeDomainData.time.Length / SAMPLING_FREQUENCY;
 
             analogChannelPlot.Invoke(new Action(() =>
             {
@@ -302,7 +303,7 @@ namespace HighSpeedDataAnalyzer
                 var userViewCoords = analogChannelPlot.plt.Axis();
                 analogChannelPlot.plt.Clear();
 
-                for (int i = 0; i < 8; i++)
+                for (int i = 0; i < NUMBER_OF_ANALOG_INPUTS; i++)
                 {
                     if (lineSelectionList[i])
                     {
@@ -330,8 +331,8 @@ namespace HighSpeedDataAnalyzer
 
                 int numPtsAvailable = timeDomainData.time.Length;
 
-                double[][] digitalChannelReading = new double[2][];
-                for (int i = 0; i < 2; i++)
+                double[][] digitalChannelReading = new double[NUMBER_OF_COUNTER_INPUTS][];
+                for (int i = 0; i < NUMBER_OF_COUNTER_INPUTS; i++)
                 {
                     digitalChannelReading[i] = new double[numPtsAvailable];
                 }
@@ -340,7 +341,7 @@ namespace HighSpeedDataAnalyzer
                 // is 0 otherwise; sample 0 is always 0.
                 for (int j = 1; j < numPtsAvailable; j++)
                 {
-                    for (int i = 0; i < 2; i++)
+                    for (int i = 0; i < NUMBER_OF_COUNTER_INPUTS; i++)
                     {
                         double counterValCur = timeDomainData.counterChannels[i][j];
                         double counterValPrev = timeDomainData.counterChannels[i][j - 1];
@@ -349,7 +350,7 @@ namespace HighSpeedDataAnalyzer
                     }
                 }
 
-                for (int i = 0; i < 2; i++)
+                for (int i = 0; i < NUMBER_OF_COUNTER_INPUTS; i++)
                 {
                     digitalChannelPlot.plt.PlotScatter(timeDomainData.time, digitalChannelReading[i], lineWidth: LINE_WIDTH, markerSize: 5, label: digitalString[i], markerShape: markerShape);
                 }
@@ -372,7 +373,7 @@ namespace HighSpeedDataAnalyzer
         {
             // The time is turned into a sample count at 50000 per second: 0.05 s gives 2500
             // points; this must not exceed the data length.
-            int numPointsAvailable = (int)(customPos * 50000);
+            int numPointsAvailable = (int)(customPos * SAMPLING_FREQUENCY);
 
             analogChannelPlot.Invoke(new Action(() =>
             {
@@ -380,7 +381,7 @@ namespace HighSpeedDataAnalyzer
                 analogChannelPlot.plt.Clear();
 
                 // Only the channels selected in the menu are drawn.
-                for (int i = 0; i < 8; i++)
+                for (int i = 0; i < NUMBER_OF_ANALOG_INPUTS; i++)
                 {
                     if (lineSelectionList[i])
                         analogChannelPlot.plt.PlotScatter(
@@ -404,15 +405,15 @@ namespace HighSpeedDataAnalyzer
                 var userViewCoords = digitalChannelPlot.plt.Axis();
                 digitalChannelPlot.plt.Clear();
 
-                double[][] digitalChannelReading = new double[2][];
-                for (int i = 0; i < 2; i++)
+                double[][] digitalChannelReading = new double[NUMBER_OF_COUNTER_INPUTS][];
+                for (int i = 0; i < NUMBER_OF_COUNTER_INPUTS; i++)
                 {
                     digitalChannelReading[i] = new double[numPointsAvailable];
                 }
 
                 for (int j = 1; j < numPointsAvailable; j++)
                 {
-                    for (int i = 0; i < 2; i++)
+                    for (int i = 0; i < NUMBER_OF_COUNTER_INPUTS; i++)
                     {
                         double counterValCur = timeDomainData.counterChannels[i][j];
                         double counterValPrev = timeDomainData.counterChannels[i][j - 1];
@@ -421,7 +422,7 @@ namespace HighSpeedDataAnalyzer
                     }
                 }
 
-                for (int i = 0; i < 2; i++)
+                for (int i = 0; i < NUMBER_OF_COUNTER_INPUTS; i++)
                 {
                     digitalChannelPlot.plt.PlotScatter(
                         timeDomainData.time.Take(numPointsAvailable).ToArray(), digitalChannelReading[i],
