@@ -137,7 +137,7 @@ namespace HighSpeedDataAnalyzer
         {
             labelVersion = new Label();
             labelVersion.Parent = aboutTab1;
-            labelVersion.Text = "4.7.6";
+            labelVersion.Text = EchoForm.SOFTWARE_VERSION;
             labelVersion.Size = new Size(aboutTab1.Width - 2 * margin, 2 * margin);
             // Centred horizontally: with equal margins on both sides the left edge is (tab width
             // minus label width) / 2, i.e. one margin.

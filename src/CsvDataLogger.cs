@@ -42,7 +42,7 @@ namespace HighSpeedDataAnalyzer
             // The channel count written here is fixed at 8 regardless of the array lengths in
             // data.
             csvString.Append("Number of Channels," + Utility.NUMBER_OF_ANALOG_INPUTS); csvString.Append("\n");
-            csvString.Append("Software Version,4.7.6"); csvString.Append("\n");
+            csvString.Append("Software Version," + EchoForm.SOFTWARE_VERSION); csvString.Append("\n");
             csvString.Append("\n" + "\n");
             csvString.Append("Time (sec),");
 
@@ -94,7 +94,7 @@ namespace HighSpeedDataAnalyzer
             csvString.Append("Number of Cylinders," + numberOfCylinders.ToString()); csvString.Append("\n");
             // Shared analog channels plus one pressure channel per cylinder.
             csvString.Append("Number of Channels," + (sharedAnalogLegend.Count + numberOfCylinders)); csvString.Append("\n");
-            csvString.Append("Software Version,4.7.6"); csvString.Append("\n");
+            csvString.Append("Software Version," + EchoForm.SOFTWARE_VERSION); csvString.Append("\n");
             csvString.Append("\n" + "\n");
 
 

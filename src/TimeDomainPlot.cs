@@ -36,7 +36,7 @@ namespace HighSpeedDataAnalyzer
         /// Default visible time span in seconds; UpdateEntireGraph sets it to the length of the
         /// capture.
         /// </summary>
-        private double XMax = 0.2;
+        private double XMax = Oscilloscope.DEFAULT_DURATION;
 
         private bool[] lineSelectionList;
 

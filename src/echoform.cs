@@ -824,7 +824,7 @@ namespace HighSpeedDataAnalyzer
             // columns
             channelConfigGridView.ColumnCount = 1;
             channelConfigGridView.Columns[0].Name = " Channel Number ";
-            for (int ch = 0; ch < 8; ch++)
+            for (int ch = 0; ch < TcpClient.NUMBER_OF_CHANNEL_CAL; ch++)
             {
                 string[] tmpRow = { string.Format("#{0}",(ch + 1))};
                 channelConfigGridView.Rows.Add(tmpRow);
@@ -875,7 +875,7 @@ namespace HighSpeedDataAnalyzer
 
             for (int col = 0; col < 3; col++)
             {
-                for (int row = 0; row < 8; row++)
+                for (int row = 0; row < TcpClient.NUMBER_OF_CHANNEL_CAL; row++)
                 {
                     DataGridViewCell cell = channelConfigGridView.Rows[row].Cells[col];
                     switch (col)
@@ -932,7 +932,7 @@ namespace HighSpeedDataAnalyzer
             DataRow row = table.NewRow();
             row[FILENAME] = "DataFile";
             row[NUMBER_OF_CYCLES] = DEFAULT_NUMBFER_OF_CYCLES_TO_RECORD;
-            row[TIME_DOMAIN_RANGE_SEC] = (0.2).ToString();
+            row[TIME_DOMAIN_RANGE_SEC] = Oscilloscope.DEFAULT_DURATION.ToString();
             table.Rows.Add(row);
             dataSet.Tables.Add(table);
         }
@@ -1511,14 +1511,14 @@ namespace HighSpeedDataAnalyzer
                         // table, items 10 to 18 go to the engine table, and any further item is
                         // only reported in the status list. The order of the incoming list
                         // therefore decides which table a value lands in.
-                        if (calRow < 10)
+                        if (calRow < TcpClient.NUMBER_OF_ANALYSIS_CAL)
                         {
                             DataRow rowAnalysisCal = tableAnalysisCal.NewRow();
                             tableAnalysisCal.Rows.Add(rowAnalysisCal);
                             rowAnalysisCal[ANALYSIS_COL1_HEADER] = calItem.name;
                             rowAnalysisCal[ANALYSIS_COL2_HEADER] = calItem.value;
                         }
-                        else if (calRow < 19)  // end of the engine parameters
+                        else if (calRow < TcpClient.NUMBER_OF_ANALYSIS_CAL + TcpClient.NUMBER_OF_ENGINE_CAL)  // end of the engine parameters
                         {
                             DataRow rowEngineConfig = tableEngineConfig.NewRow();
                             tableEngineConfig.Rows.Add(rowEngineConfig);
@@ -2090,12 +2090,12 @@ namespace HighSpeedDataAnalyzer
                 double userInput = Convert.ToDouble(dataSet.Tables[SETTINGS_TABLE_ID].Rows[0][e.ColumnIndex]);
                 // The time range is limited to 0.01..5 s. When the value is out of range, the
                 // table is reset to the default 0.2, which is also sent to the scope and the plot.
-                if ((userInput < 0.01) || (userInput > 5))
+                if ((userInput < 0.01) || (userInput > Oscilloscope.MAX_TIME_DURATION_TO_DISPLAY))
                 {
                     // default
-                    dataSet.Tables[SETTINGS_TABLE_ID].Rows[0][e.ColumnIndex] = 0.2;
-                    MessageBox.Show($"\"{userInput}\" is outside of allowed range [0.01 to {5}]", "Out of Range Error");
-                    userInput = 0.2;
+                    dataSet.Tables[SETTINGS_TABLE_ID].Rows[0][e.ColumnIndex] = Oscilloscope.DEFAULT_DURATION;
+                    MessageBox.Show($"\"{userInput}\" is outside of allowed range [0.01 to {Oscilloscope.MAX_TIME_DURATION_TO_DISPLAY}]", "Out of Range Error");
+                    userInput = Oscilloscope.DEFAULT_DURATION;
                 }
                 this.tcpClient.UpdateScopeDuration(userInput);
                 this.timeDomainPlot.SetXLimits(0, userInput);
@@ -2553,7 +2553,7 @@ namespace HighSpeedDataAnalyzer
                 MARGIN,
                 modeInputSize
                 );
-            triggerLevelInput.inputTextBox.Text = (1.5).ToString();
+            triggerLevelInput.inputTextBox.Text = Oscilloscope.DEFAULT_LEVEL.ToString();
             triggerLevelInput.inputTextBox.KeyPress += new KeyPressEventHandler(LimitToNumberKeyStroke_EvenHandler);
             triggerLevelInput.inputTextBox.KeyUp += new KeyEventHandler(TriggerLevelChanged_EventHandler);
         }
@@ -2885,7 +2885,7 @@ namespace HighSpeedDataAnalyzer
                         {
                             // Only the first 9 engine items are kept; any further item is reported
                             // and dropped.
-                            if (engineConfigIndex < 9)  // end of the engine configurations
+                            if (engineConfigIndex < TcpClient.NUMBER_OF_ENGINE_CAL)  // end of the engine configurations
                             {
                                 DataRow engineConfigRow = tableEngineConfig.NewRow();
                                 tableEngineConfig.Rows.Add(engineConfigRow);
@@ -3073,7 +3073,7 @@ namespace HighSpeedDataAnalyzer
             int numberOfAnalogChannels = 0;
             // At most 8 channels. Only manifold-pressure and current-probe channels are counted as
             // shared analogs, and their row indices are stored in order.
-            int[] channelAnalogIndices = new int[8];    // analog channel locations
+            int[] channelAnalogIndices = new int[TcpClient.NUMBER_OF_CHANNEL_CAL];    // analog channel locations
             foreach (CalItem channelCalItem in channelCalItems)
             {
                 // setting loaded sensor type configuration
