@@ -21,8 +21,7 @@ namespace HighSpeedDataAnalyzer
         private int MARGIN, overallWidth, overallHeight;
 
         /// <summary>
-        /// UI_UPDATE_PERIOD is the sleep in milliseconds between playback frames, and it is also
-        /// reused as a layout multiplier.
+        /// UI_UPDATE_PERIOD is the sleep in milliseconds between playback frames.
         /// </summary>
         private const int UI_UPDATE_PERIOD = 10, FONT_SIZE = 8;
 
@@ -30,7 +29,6 @@ namespace HighSpeedDataAnalyzer
 
         // playback_datasSet structure
         private const int NUMBER_OF_FILE_HEADER_ROWS= 7;
-        private const int NUMBER_OF_ANALYSIS_ARRAY = 4;
         private const int COL_START_OFFSET = 1;
         private const int CA50_ROW_INDEX = 4;
         /// <summary>
@@ -138,7 +136,7 @@ namespace HighSpeedDataAnalyzer
             };
 
             // button to select .csv file
-            buttonLoadFile = new PlainButton(panelLoadFile, toolTip, "Load Data File", UI_UPDATE_PERIOD * MARGIN, 2 * MARGIN + 3, ButtonLoadFile_ClickEventHandler);
+            buttonLoadFile = new PlainButton(panelLoadFile, toolTip, "Load Data File", 10 * MARGIN, 2 * MARGIN + 3, ButtonLoadFile_ClickEventHandler);
 
             // label to display current file path and name
             lableFileName = new Label()
@@ -181,7 +179,7 @@ namespace HighSpeedDataAnalyzer
                 Parent = Main_Panel,
                 Text = "Playback Controls",
                 Font = new Font(Main_Panel.Font.FontFamily, FONT_SIZE),
-                Size = new Size(MARGIN * 24, MARGIN * UI_UPDATE_PERIOD)
+                Size = new Size(MARGIN * 24, MARGIN * 10)
             };
 
             // button to play data
@@ -342,11 +340,11 @@ namespace HighSpeedDataAnalyzer
                                 for (int cylInd = 0; cylInd < numberOfCylinders; cylInd++)
                                 {
                                     // get analysis results
-                                    int initCol = cylInd * (NUMBER_OF_ANALYSIS_ARRAY) + currentColOffset;
+                                    int initCol = cylInd * NUM_OF_ANALYSIS_ARRAY + currentColOffset;
                                     // The 12 analysis values sit in rows 4 to 15, one per row, in
                                     // the order assigned below. After the initializer, initRow is
                                     // 16.
-                                    int initRow = NUMBER_OF_ANALYSIS_ARRAY + 0;
+                                    int initRow = CA50_ROW_INDEX;
                                     AnalysisResult analysisResult = new AnalysisResult()
                                     {
                                         crankAngle50 = Convert.ToDouble(fileLines[initRow++][initCol], CultureInfo.InvariantCulture),
@@ -450,7 +448,7 @@ namespace HighSpeedDataAnalyzer
                         {
                             // Data rows start at the fourth line after the header, so the first
                             // three lines are left out of the row count.
-                            int extraRows = 3;
+                            int extraRows = TD_ROW_OFFSET;
                             // numOfRows counts header rows plus body lines. For example, 7 + 1003
                             // lines gives 1003 - 3 = 1000 samples.
                             int num_of_rows = numOfRows - NUMBER_OF_FILE_HEADER_ROWS - extraRows;

@@ -107,7 +107,7 @@ namespace HighSpeedDataAnalyzer
             {
                 Parent = groupBox,
                 Height = 2 * MARGIN,
-                Width = NUMBER_OF_ANALYSIS_RESULT_PLOTS * MARGIN,
+                Width = 10 * MARGIN,
                 BackColor = Color.Transparent,
                 Location = new Point(xLoc, yLoc),
                 Text = text,
