@@ -139,11 +139,11 @@ namespace HighSpeedDataAnalyzer
             int plotIndex = 0;
             // Relies on the group holding only these five check boxes, in creation order; any
             // other control shifts the indices or overruns the five-element array.
-            foreach (Control dataPlot in crankDomainPlotOptionGroup.Controls)
+            foreach (Control control in crankDomainPlotOptionGroup.Controls)
             {
-                foreach (CheckBox cylPlot in checkedButtonList)
+                foreach (CheckBox checkBox in checkedButtonList)
                 {
-                    if (dataPlot == cylPlot)
+                    if (control == checkBox)
                     {
                         plotToDisplay[plotIndex] = true;
                     }

@@ -395,9 +395,9 @@ namespace HighSpeedDataAnalyzer
                                     // so the angles run from -180 to 179.5.
                                     segAngle = -180;
                                     double[] cycleAngleArray = new double[720];
-                                    double[] volumeArray = new double[720];
-                                    double[] torqueArray = new double[720];
-                                    double[] pressureDerivativeArray = new double[720];
+                                    double[] heatReleaseRateArray = new double[720];
+                                    double[] pressureRiseRateArray = new double[720];
+                                    double[] ringingIntensityArray = new double[720];
 
                                     // initRow is still 18 here, because the loop above did not
                                     // move it. These arrays therefore read rows 378 to 1097, from
@@ -406,13 +406,13 @@ namespace HighSpeedDataAnalyzer
                                     for (int i = 0; i < 720; i++)
                                     {
                                         cycleAngleArray[i] = segAngle;
-                                        pressureDerivativeArray[i] = Convert.ToDouble(fileLines[i + initRow][initCol + 3], CultureInfo.InvariantCulture);
-                                        torqueArray[i] = Convert.ToDouble(fileLines[i + initRow][initCol + 1], CultureInfo.InvariantCulture);
-                                        volumeArray[i] = Convert.ToDouble(fileLines[i + initRow][initCol + 2], CultureInfo.InvariantCulture);
+                                        ringingIntensityArray[i] = Convert.ToDouble(fileLines[i + initRow][initCol + 3], CultureInfo.InvariantCulture);
+                                        pressureRiseRateArray[i] = Convert.ToDouble(fileLines[i + initRow][initCol + 1], CultureInfo.InvariantCulture);
+                                        heatReleaseRateArray[i] = Convert.ToDouble(fileLines[i + initRow][initCol + 2], CultureInfo.InvariantCulture);
                                         segAngle += 0.5;
                                     }
                                     CylinderData cylData = new CylinderData((uint)cycleDataIdx, (uint)cylInd, analysisResult, crankAngleArray, pressureTraceArray,
-                                    cycleAngleArray, volumeArray, torqueArray, pressureDerivativeArray);
+                                    cycleAngleArray, heatReleaseRateArray, pressureRiseRateArray, ringingIntensityArray);
 
                                     cycleDataArray[cycleDataIdx].addCylinder(cylData);
                                     // Shared analog data is attached after the last cylinder, once

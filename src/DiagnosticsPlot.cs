@@ -53,7 +53,7 @@ namespace HighSpeedDataAnalyzer
 
             plotCollection = new PlotCollection(NUMBER_OF_ANALYSIS_RESULT_PLOTS);
 
-            int xLoc = margin, yLoc = margin;
+            int firstRowXLoc = margin, secondRowXLoc = margin;
             for (int i = 0; i < NUMBER_OF_ANALYSIS_RESULT_PLOTS; i++)
             {
                 // Each chart keeps 5000 cycles, the same depth as the AnalysisResultArray buffers
@@ -68,25 +68,24 @@ namespace HighSpeedDataAnalyzer
                 // checked; checkboxes 5 to 9 sit on the second row.
                 if (i < 1)
                 {
-                    CreateCheckBox(ref checkBoxArray[i], checkBoxGroup, xLoc, 2 * margin, Utility.analysisResultList[i], false);
-                    xLoc += checkBoxArray[i].Width + margin;
+                    CreateCheckBox(ref checkBoxArray[i], checkBoxGroup, firstRowXLoc, 2 * margin, Utility.analysisResultList[i], false);
+                    firstRowXLoc += checkBoxArray[i].Width + margin;
                 }
                 else if (i < 5)
                 {
-                    CreateCheckBox(ref checkBoxArray[i], checkBoxGroup, xLoc, 2 * margin, Utility.analysisResultList[i], i < 4);
-                    xLoc += checkBoxArray[i].Width + margin;
+                    CreateCheckBox(ref checkBoxArray[i], checkBoxGroup, firstRowXLoc, 2 * margin, Utility.analysisResultList[i], i < 4);
+                    firstRowXLoc += checkBoxArray[i].Width + margin;
                 }
                 else if (i < 6)
                 {
-                    // The yLoc counter is used here as the horizontal position of the second row,
-                    // and 4 * margin is its vertical position.
-                    CreateCheckBox(ref checkBoxArray[i], checkBoxGroup, yLoc, 4 * margin, Utility.analysisResultList[i], false);
-                    yLoc += checkBoxArray[i].Width + margin;
+                    // The second row sits at 4 * margin.
+                    CreateCheckBox(ref checkBoxArray[i], checkBoxGroup, secondRowXLoc, 4 * margin, Utility.analysisResultList[i], false);
+                    secondRowXLoc += checkBoxArray[i].Width + margin;
                 }
                 else
                 {
-                    CreateCheckBox(ref checkBoxArray[i], checkBoxGroup, yLoc, 4 * margin, Utility.analysisResultList[i], false);
-                    yLoc += checkBoxArray[i].Width + margin;
+                    CreateCheckBox(ref checkBoxArray[i], checkBoxGroup, secondRowXLoc, 4 * margin, Utility.analysisResultList[i], false);
+                    secondRowXLoc += checkBoxArray[i].Width + margin;
                 }
             }
 

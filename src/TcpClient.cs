@@ -112,13 +112,13 @@ namespace HighSpeedDataAnalyzer
         // Ethernet read thread
         private Thread clientReadThread;
 
-        public TcpClient(Action<bool> updateIsLookingStatus,
+        public TcpClient(Action<bool> updateConnectionStatus,
                          Action<string,int> updateStatusCallback,
                          Action<IList<CalItem>, IList<CalItem>> connectionStatusCallback,
                          Action recordingDoneCallback,
                          Action<TimeDomainData> recordingDoneCallbackTD)
         {
-            updateConnectionStatus = updateIsLookingStatus;
+            this.updateConnectionStatus = updateConnectionStatus;
             this.updateStatusCallback = updateStatusCallback;
             this.connectionStatusCallback = connectionStatusCallback;
             this.recordingDoneCallback = recordingDoneCallback;
@@ -151,7 +151,7 @@ namespace HighSpeedDataAnalyzer
             isWaitingForNewCycle = true;
 
             // initialize time-domain message-related members
-            double[] pressureAngle = new double[MAX_NUM_SAMPLES_IN_TIME_DOMAIN_BUFFER];
+            double[] time = new double[MAX_NUM_SAMPLES_IN_TIME_DOMAIN_BUFFER];
             double[][] analogTrace = new double[MAX_NUMBER_OF_CHANNELS][];
             double[][] analogTriggerDetectTrace = new double[2][];
             sharedAnalogDataArray = new double[MAX_NUMBER_OF_CHANNELS][];
@@ -165,7 +165,7 @@ namespace HighSpeedDataAnalyzer
             for (int iCh = 0; iCh < 2; iCh++)
                 analogTriggerDetectTrace[iCh] = new double[MAX_NUM_SAMPLES_IN_TIME_DOMAIN_BUFFER];
 
-            timeDomainData = new TimeDomainData(pressureAngle, analogTrace, analogTriggerDetectTrace);
+            timeDomainData = new TimeDomainData(time, analogTrace, analogTriggerDetectTrace);
 
             scope = new Oscilloscope(ScopeStatusEventHandler);
         }
@@ -371,8 +371,8 @@ namespace HighSpeedDataAnalyzer
             if (sArray[1] != '|')
                 return;
 
-            char[] obj = { '|' };
-            string[] msgArray = sArray.Split(obj, 1000, StringSplitOptions.RemoveEmptyEntries);
+            char[] messageSeparators = { '|' };
+            string[] msgArray = sArray.Split(messageSeparators, 1000, StringSplitOptions.RemoveEmptyEntries);
 
             if (!msgArray[0].Equals("High Speed Data Analyzer"))
                 throw new MessageProcessingException(DATA_PROCESSING_ERROR, DATA_PROCESSING_ERROR_ID2);
@@ -385,7 +385,7 @@ namespace HighSpeedDataAnalyzer
 
             try
             {
-                char[] analysisObj = { ',', '<', '>' };
+                char[] analysisSeparators = { ',', '<', '>' };
                 for (int i = startOfStaticData; i < msgArray.Length; i++)
                 {
                     // Only fields written as <...> are parsed. Three values give an analysis
@@ -393,7 +393,7 @@ namespace HighSpeedDataAnalyzer
                     // name, sensor type, assigned firing order, gain, offset).
                     if (msgArray[i].Substring(0, 1).Equals("<") && msgArray[i].Substring(msgArray[i].Length - 1, 1).Equals(">"))
                     {
-                        string[] analysisData = msgArray[i].Split(analysisObj, 1000, StringSplitOptions.RemoveEmptyEntries);
+                        string[] analysisData = msgArray[i].Split(analysisSeparators, 1000, StringSplitOptions.RemoveEmptyEntries);
                         if (analysisData.Length == 3) // Analysis calibration data
                         {
                             analysisCalList.Add(new CalItem(Convert.ToInt32(analysisData[0]), analysisData[1], Convert.ToDouble(analysisData[2], CultureInfo.InvariantCulture)));
@@ -651,7 +651,7 @@ namespace HighSpeedDataAnalyzer
             pressureAngle = -180;
             double[] hrAngleArray = new double[HEAT_RELEASE_ARRAY_SIZE];
             double[] hrArray = new double[HEAT_RELEASE_ARRAY_SIZE];
-            double[] cumulativeHrArray = new double[HEAT_RELEASE_ARRAY_SIZE];
+            double[] pressureRiseRateArray = new double[HEAT_RELEASE_ARRAY_SIZE];
             double[] ringingArray = new double[HEAT_RELEASE_ARRAY_SIZE];
             for (int i = 0; i < HEAT_RELEASE_ARRAY_SIZE; i++)
             {
@@ -664,7 +664,7 @@ namespace HighSpeedDataAnalyzer
 
             for (int i = 0; i < HEAT_RELEASE_ARRAY_SIZE; i++)
             {
-                cumulativeHrArray[i] = scaleData(BitConverter.ToUInt32(array, messagePosition));
+                pressureRiseRateArray[i] = scaleData(BitConverter.ToUInt32(array, messagePosition));
                 messagePosition = messagePosition + 4;
             }
 
@@ -697,7 +697,7 @@ namespace HighSpeedDataAnalyzer
 
             // Add firing order, RPM, IMEP, IMAX, PO, etc.
             CylinderData cyData = new CylinderData(numCyclesRecorded, firingOrder, ar, pressureAngleArray, pressureArray,
-                                                    hrAngleArray, hrArray, cumulativeHrArray, ringingArray);
+                                                    hrAngleArray, hrArray, pressureRiseRateArray, ringingArray);
 
             if (isAveraging)
             {

@@ -1085,7 +1085,7 @@ namespace HighSpeedDataAnalyzer
                                         // makes the reference pressure absolute so that the power
                                         // law in the loop is applied to absolute pressure.
                                         double P_EVO = cylinder.pressureArray[EVO_i] + 1.01325;
-                                        double V_ECO = liftProfile.cylinderVolume[EVO_i];
+                                        double V_EVO = liftProfile.cylinderVolume[EVO_i];
 
                                         // The walk starts at sample 1259 and covers 360 samples,
                                         // wrapping from 1439 to 0, so it spans 1259..1439 and then
@@ -1103,7 +1103,7 @@ namespace HighSpeedDataAnalyzer
                                             if ((start_index > EVO_i) || (start_index < EVC_i + 30))
                                             {
                                                 cylinder.pressureArray[start_index] =
-                                                    P_EVO * Math.Pow(V_ECO / liftProfile.cylinderVolume[start_index], 1.40) - 1.01325;
+                                                    P_EVO * Math.Pow(V_EVO / liftProfile.cylinderVolume[start_index], 1.40) - 1.01325;
                                             }
 
                                             start_index++;
@@ -1160,14 +1160,14 @@ namespace HighSpeedDataAnalyzer
                                     if (sharedAnalogCheckBox.Checked && fo == 0)
                                     {
                                         double[][] shareAnalogDataArray = tcpClient.GetSharedAnalogdata();
-                                        for (uint engine_id = 0; engine_id < tcpClient.NumberOfSharedAnalogs; engine_id++)
+                                        for (uint channel = 0; channel < tcpClient.NumberOfSharedAnalogs; channel++)
                                         {
-                                            if (shareAnalogDataArray[engine_id] != null)
+                                            if (shareAnalogDataArray[channel] != null)
                                             {
                                                 sharedAnalogPlot.RequestUpdateGraph(
-                                                    engine_id,
+                                                    channel,
                                                     cylinder.crankAngleArray,
-                                                    shareAnalogDataArray[engine_id]);
+                                                    shareAnalogDataArray[channel]);
                                             }
                                         }
                                     }
