@@ -11,11 +11,11 @@ namespace HighSpeedDataAnalyzer
     /// </summary>
     class DiagnosticsForm : Form
     {
-        private InfoDataGridView? statusGridView;
-        private DataSet? statusDataSet;
+        private InfoDataGridView statusGridView;
+        private DataSet statusDataSet;
 
         private const string VSE_TABLE_ID= "Vse";
-        private InfoDataGridView? analyticsDataGridView;
+        private InfoDataGridView analyticsDataGridView;
         private const string ANALYTICS_TABLE_ID = "Analytics_Table";
 
         private const string SERIAL_NUM = "Serial Number";
@@ -31,10 +31,10 @@ namespace HighSpeedDataAnalyzer
         private const string RA_TIME = "Real-time Analysis Time (µs)";
         private const string PA_TIME = "Post Analysis Time (µs)";
 
-        private Label? divider;
+        private Label divider;
         private int margin;
 
-        private DiagnosticsPlot? diagPlot;
+        private DiagnosticsPlot diagPlot;
 
         public DiagnosticsForm()
         {
@@ -146,7 +146,7 @@ namespace HighSpeedDataAnalyzer
             };
         }
 
-        private void DiagForm_Shown(System.Object? sender, EventArgs e)
+        private void DiagForm_Shown(object sender, EventArgs e)
         {
             // Sizes are applied once before the grids are placed and fitted, and again after,
             // because FitContentToSize can change the content heights that the layout below them
@@ -159,7 +159,7 @@ namespace HighSpeedDataAnalyzer
             Resize_Components();
         }
 
-        private void DiagForm_Resize(System.Object? sender, EventArgs e)
+        private void DiagForm_Resize(object sender, EventArgs e)
         {
             Resize_Components();
         }
@@ -185,7 +185,7 @@ namespace HighSpeedDataAnalyzer
         }
 
         // Needed to prevent form from closing due to "X" button being clicked
-        private void DiagForm_FormClosing(System.Object? sender, FormClosingEventArgs e)
+        private void DiagForm_FormClosing(object sender, FormClosingEventArgs e)
         {
             // Only a close started by the user is turned into a hide. Closes for other reasons,
             // such as Windows shutting down or the application exiting, go ahead, so the process

@@ -3066,7 +3066,7 @@ namespace HighSpeedDataAnalyzer
         /// update channel setting grid view
         /// </summary>
         /// <param name="channelCalItems"></param>
-        private System.ValueTuple<int, int[]> UpdateChannelSettingGridView(IList<CalItem> channelCalItems)
+        private (int, int[]) UpdateChannelSettingGridView(IList<CalItem> channelCalItems)
         {
             // updating channel config GridView
             int index = 0;
