@@ -58,6 +58,9 @@ namespace HighSpeedDataAnalyzer
             CreateInfoDataGridView();
             CreateDivider();
             diagPlot = new DiagnosticsPlot(this, margin);
+            // Stop and ProcessNewStatusEvent write the rows through Invoke, which needs a window
+            // handle, so the form gets its own here, on the UI thread, before it is first shown.
+            IntPtr handle = Handle;
         }
 
         private void CreateStatusDataGridView()
@@ -201,7 +204,8 @@ namespace HighSpeedDataAnalyzer
         {
             // Only the state is changed here. The other fields keep their last received values
             // until a new status message overwrites them.
-            statusDataSet.Tables[VSE_TABLE_ID].Rows[0][STATE] = VseMessage.HsdaState.STOPPED;
+            // The row is written on the UI thread, because its grid repaints when it changes.
+            statusGridView.Invoke(new Action(() => statusDataSet.Tables[VSE_TABLE_ID].Rows[0][STATE] = VseMessage.HsdaState.STOPPED));
         }
 
         public void ProcessNewStatusEvent(VseMessage statusMessage)
@@ -214,22 +218,27 @@ namespace HighSpeedDataAnalyzer
                 // processing loop.
                 try
                 {
-                    DataRow statusRow = statusDataSet.Tables[VSE_TABLE_ID].Rows[0];
-                    statusRow[SERIAL_NUM] = statusMessage.serialNumber;
-                    statusRow[FIRMWARE_VER] = statusMessage.firmwareVersion;
-                    statusRow[STATE] = statusMessage.state;
-                    statusRow[LAST_FAULT_CODE] = statusMessage.lastFaultCode;
-                    statusRow[NUM_SYNC_ATTEMPTS] = statusMessage.numberOfSyncAttempts;
-                    statusRow[NUM_SYNC_FAILURES] = statusMessage.numberOfSyncFailures;
-                    statusRow[NUM_CAN_SENT] = statusMessage.numberOfCanSent;
-                    statusRow[NUM_CAN_FAILED] = statusMessage.numberOfCanFailed;
+                    // The rows are written on the UI thread, because their grids repaint when they
+                    // change.
+                    statusGridView.Invoke(new Action(() =>
+                    {
+                        DataRow statusRow = statusDataSet.Tables[VSE_TABLE_ID].Rows[0];
+                        statusRow[SERIAL_NUM] = statusMessage.serialNumber;
+                        statusRow[FIRMWARE_VER] = statusMessage.firmwareVersion;
+                        statusRow[STATE] = statusMessage.state;
+                        statusRow[LAST_FAULT_CODE] = statusMessage.lastFaultCode;
+                        statusRow[NUM_SYNC_ATTEMPTS] = statusMessage.numberOfSyncAttempts;
+                        statusRow[NUM_SYNC_FAILURES] = statusMessage.numberOfSyncFailures;
+                        statusRow[NUM_CAN_SENT] = statusMessage.numberOfCanSent;
+                        statusRow[NUM_CAN_FAILED] = statusMessage.numberOfCanFailed;
 
-                    DataRow analyticsRow = statusDataSet.Tables[ANALYTICS_TABLE_ID].Rows[0];
-                    // Values are rounded to whole numbers for display but kept as Double to match
-                    // the column type; 1234.6 RPM is shown as 1235.
-                    analyticsRow[ENGINE_RPM] = Math.Round(statusMessage.engineRPM, 0);
-                    analyticsRow[RA_TIME] = Math.Round(statusMessage.realtimeAnalysisTime, 0);
-                    analyticsRow[PA_TIME] = Math.Round(statusMessage.postAnalysisTime, 0);
+                        DataRow analyticsRow = statusDataSet.Tables[ANALYTICS_TABLE_ID].Rows[0];
+                        // Values are rounded to whole numbers for display but kept as Double to match
+                        // the column type; 1234.6 RPM is shown as 1235.
+                        analyticsRow[ENGINE_RPM] = Math.Round(statusMessage.engineRPM, 0);
+                        analyticsRow[RA_TIME] = Math.Round(statusMessage.realtimeAnalysisTime, 0);
+                        analyticsRow[PA_TIME] = Math.Round(statusMessage.postAnalysisTime, 0);
+                    }));
 
                     // InvokeRedraw is called on both grids after the rows are written, so each
                     // grid redraws once per message rather than once per field.

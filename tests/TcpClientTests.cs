@@ -47,9 +47,22 @@ namespace ECHO.Tests
                 device.Send(ScriptedDevice.VMessage(new uint[] { 476, 4, 0x19, 7, 2, 300, 1 }, new double[] { 1800, 250, 120 }));
                 Assert.True(Ui.WaitFor(() => device.Client.getVseMessage() != null));
 
-                DiagnosticsForm diagnostics = Ui.Run(() => new DiagnosticsForm());
-                Ui.Run(() => diagnostics.ProcessNewStatusEvent(device.Client.getVseMessage()));
+                // As UpdateUI does, the status goes in from another thread while the window is shown,
+                // and the grids' rows change on the UI thread alone.
+                DiagnosticsForm diagnostics = Ui.Run(() =>
+                {
+                    var form = new DiagnosticsForm();
+                    form.Show();
+                    return form;
+                });
                 DataSet status = Ui.Get<DataSet>(diagnostics, "statusDataSet");
+                int uiThread = Ui.Run(() => Thread.CurrentThread.ManagedThreadId);
+                var writers = new System.Collections.Concurrent.ConcurrentBag<int>();
+                foreach (DataTable table in status.Tables)
+                {
+                    table.ColumnChanged += (sender, change) => writers.Add(Thread.CurrentThread.ManagedThreadId);
+                }
+                diagnostics.ProcessNewStatusEvent(device.Client.getVseMessage());
                 DataRow vse = status.Tables["Vse"].Rows[0];
                 Assert.Equal("SN-TEST", vse["Serial Number"]);
                 Assert.Equal(VseMessage.HsdaState.RUNNING, (VseMessage.HsdaState)(int)vse["State"]);
@@ -57,6 +70,10 @@ namespace ECHO.Tests
                 Assert.Equal(300u, vse["CAN Sent"]);
                 Assert.Equal(1800.0, status.Tables["Analytics_Table"].Rows[0]["Engine RPM"]);
                 Assert.Equal(250.0, status.Tables["Analytics_Table"].Rows[0]["Real-time Analysis Time (µs)"]);
+                diagnostics.Stop();
+                Assert.Equal(VseMessage.HsdaState.STOPPED, (VseMessage.HsdaState)(int)vse["State"]);
+                Assert.NotEmpty(writers);
+                Assert.All(writers, writer => Assert.Equal(uiThread, writer));
                 Ui.Run(() => diagnostics.Dispose());
             }
         }
