@@ -233,8 +233,8 @@ namespace HighSpeedDataAnalyzer
                         statusRow[NUM_CAN_FAILED] = statusMessage.numberOfCanFailed;
 
                         DataRow analyticsRow = statusDataSet.Tables[ANALYTICS_TABLE_ID].Rows[0];
-                        // Values are rounded to whole numbers for display but kept as Double to match
-                        // the column type; 1234.6 RPM is shown as 1235.
+                        // Values are rounded to whole numbers for display but kept as Double to
+                        // match the column type; 1234.6 RPM is shown as 1235.
                         analyticsRow[ENGINE_RPM] = Math.Round(statusMessage.engineRPM, 0);
                         analyticsRow[RA_TIME] = Math.Round(statusMessage.realtimeAnalysisTime, 0);
                         analyticsRow[PA_TIME] = Math.Round(statusMessage.postAnalysisTime, 0);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Data;
 using System.Linq;
 using System.Text;
@@ -57,7 +58,7 @@ namespace ECHO.Tests
                 });
                 DataSet status = Ui.Get<DataSet>(diagnostics, "statusDataSet");
                 int uiThread = Ui.Run(() => Thread.CurrentThread.ManagedThreadId);
-                var writers = new System.Collections.Concurrent.ConcurrentBag<int>();
+                var writers = new ConcurrentBag<int>();
                 foreach (DataTable table in status.Tables)
                 {
                     table.ColumnChanged += (sender, change) => writers.Add(Thread.CurrentThread.ManagedThreadId);
